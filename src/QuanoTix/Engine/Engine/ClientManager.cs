@@ -1,0 +1,10 @@
+namespace QuanoTix.Engine
+{
+	public class ClientManager
+	{
+
+		public ClientManager()
+		{
+		}
+	}
+}

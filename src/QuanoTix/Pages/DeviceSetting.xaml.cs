@@ -1,0 +1,5 @@
+namespace QuanoTix.Pages;
+
+public partial class DeviceSetting : ContentPage
+{
+}
