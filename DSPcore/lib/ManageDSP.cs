@@ -89,6 +89,9 @@ namespace DSPcore.lib
             SendInfo(id, new { Name = d.devName, dev.SubModel });
         }
 
+        /// <summary>A control message (id, value: 1 DOWN, 0 UP, 2 RESET, 5 FIRE, text); the device keeps the last one per id.</summary>
+        public static void SEND_DCN(int deviceID, string id, int value, string text) => ConnDSP.Send(deviceID, new { cmd = "dcn", id, value, text });
+
         private static void SendInfo(int deviceID, object info) => ConnDSP.Send(deviceID, new { cmd = "info", info });
     }
 }

@@ -2,7 +2,6 @@ using DSPcore;
 using DSPcore.lib;
 using Microsoft.Maui.Controls.Hosting;
 using Microsoft.Maui.Hosting;
-using Mopups.Hosting;
 
 namespace QuanoTix;
 public static class MauiProgram

@@ -1,4 +1,5 @@
 using QuanoTix.Assets;
+using QuanoTix.Engine;
 using Microsoft.Maui.Controls;
 using Mopups.Services;
 

@@ -15,6 +15,8 @@ public class Device
     static readonly string[] Sides = ["input", "output", "portInput"];   // side 1, 2, 3
 
     public int Port { get; private set; }
+    /// <summary>What the device holds now (info, channels, presets, controls).</summary>
+    public JsonObject Data => data;
     string configPath;
     JsonObject data;
     UdpClient udp;
@@ -69,6 +71,10 @@ public class Device
                 break;
             case "info":
                 foreach (var kv in m["info"].AsObject()) data["info"][kv.Key] = kv.Value?.DeepClone();
+                break;
+            case "dcn":
+                data["controls"] ??= new JsonObject();
+                data["controls"][(string)m["id"]] = new JsonObject { ["value"] = (int)m["value"], ["text"] = (string)m["text"] };
                 break;
             case "preset_save":
                 JsonNode save = data["presets"][(int)m["n"] - 1];

@@ -127,7 +127,7 @@ namespace QuanoTix.ViewModel
             }
         }
 
-        public void UpdateData(int band, DSPcore.lib.kStruct.EQ_CMD typ, bool str)
+        public void UpdateData(int band, DSPcore.lib.kStruct.EQ_CMD typ, bool updateSlider)
         {
             if (typ == DSPcore.lib.kStruct.EQ_CMD.LOAD_ALL_BAND)
             {

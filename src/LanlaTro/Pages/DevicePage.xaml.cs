@@ -8,8 +8,6 @@ using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Dispatching;
 using Microsoft.Maui.Graphics;
-using Microsoft.Maui.Layouts;
-using Microsoft.Maui.Storage;
 
 namespace QuanoTix.Pages;
 
@@ -544,17 +542,20 @@ public partial class DevicePage : ContentPage
     /// <param name="mod">選擇的模組類型。</param>
     private async void modHA_evnModuleChange(kStruct.MODULE_TYPE mod)
     {
-        if (mod == kStruct.MODULE_TYPE.XOVER)
+        if (mod == kStruct.MODULE_TYPE.LINK)
         {
             UpdateDevicePanel();
             return;
         }
+        if (mod == kStruct.MODULE_TYPE.XOVER) mod = kStruct.MODULE_TYPE.SIMPLEX;
 
         if (currentSelectModule == mod)
         {
             return;
         }
 
+        //UpdateHA(true) 於頻道選取中（已忙碌）觸發：直接顯示第一個模組
+        if (FirstSelect) { SelectModule(mod); return; }
         if (await SetBusyAsync(true)) return;
 
         await Task.Delay(100);

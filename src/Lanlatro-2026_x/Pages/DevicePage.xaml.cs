@@ -3,174 +3,13 @@ namespace QuanoTix.Pages;
 
 using QuanoTix.Models;
 using QuanoTix.Modules;
-using QuanoTix.Modules.Device;
 using QuanoTix.Modules.VU;
 using QuanoTix.ViewModel;
 using System.Collections.ObjectModel;
 using System.Runtime.CompilerServices;
 
-[XamlCompilation(XamlCompilationOptions.Compile)]
 public partial class DevicePage : ContentPage
 {
-    #region asObservable
-    public ObservableCollection<DSPchannelBlock> DSPinputCHs { get; } = new ObservableCollection<DSPchannelBlock>();
-    public ObservableCollection<DSPchannelBlock> DSPoutputCHs { get; } = new ObservableCollection<DSPchannelBlock>();
-
-    #endregion
-    #region Module selected switch event
-    public void modDevice_evnModuleChange(object sender, ModuleChangAction action)
-    {
-        var mod = sender as DSPdeviceBlockView;
-        switch (action)
-        {
-            case ModuleChangAction.selected:
-                string title = $"{mod!.dModelName}\n {mod!.dIP}";
-                break;
-            case ModuleChangAction.selected_Routing:
-                string topic = Preferences.Get("MyLastRxTopic", "Blank");
-                break;
-            case ModuleChangAction.selected_intSetting:
-                break;
-            case ModuleChangAction.selected_extSetting:
-                break;
-            default: break;
-        }
-    }
-
-    private async void modHA_evnModuleChange(object sender, ModuleChangAction action)
-    {
-        switch (action)
-        {
-            case ModuleChangAction.selected_intSetting:
-                var modHA = sender as QuanoTix.Modules.HeadAmp;
-                if (searchPanelByOContainer(modHA?.OContainerId) is not { } cl5panel) break;
-                grdHeadAmp.Children.Add(modHA!);
-                await CrossPlatform.NavigateTo(typeof(HeadAmpPage), modHA);
-                // 等待完成
-                await Task.Delay(10);
-                while (cl5panel.settingDataChged is null) await Task.Delay(500);
-                await CrossPlatform.BackOnePage();
-                while (cl5panel.settingDataChged!.waitStatus) await Task.Delay(500);
-                grdHeadAmp.Children.Remove(modHA);
-
-                break;
-            default: break;
-        }
-    }
-    #endregion
-    #region CH Events
-
-    public void CLframe_CLevnModuleChange(CLframe mod, CLframe.CLframeAction action)
-    {
-        switch (action)
-        {
-            case CLframe.CLframeAction.go_HA:
-                grdHeadAmp.Children.Add(modHA);
-                modHA.gainSlider.selectedCH = mod.CLnumber;
-                modHA.fLoad(mod.opsCL5.Value);
-                CrossPlatform.NavigateTo(typeof(HeadAmpPage), modHA);
-                break;
-            default: break;
-        }
-    }
-    #endregion
-    #region Others
-    public string DeviceName { get; set; }
-    public Page? previouPage { get; set; } = null;
-
-    public DevicePage()
-    {
-        InitializeComponent();
-
-        BindingContext = new DSPdeviceBlockView();
-
-        // load database and search the view
-        if (CrossPlatform.CurrentDevice3 is { } dev)
-        {
-            DeviceName = dev.name;
-            this.Title = DeviceName;
-            (this.BindingContext as DSPdeviceBlockView)!.loadData(dev);
-
-            (this.BindingContext as DSPdeviceBlockView)!.droppedEvents += droppedChangeEvent;
-
-        }
-
-    }
-    protected override void OnNavigatedTo(NavigatedToEventArgs args)
-    {
-        base.OnNavigatedTo(args);
-        CrossPlatform.OnBackButtonClicked += LocalOnBackButtonClicked;
-    }
-    protected override void OnNavigatedFrom(NavigatedFromEventArgs args)
-    {
-        base.OnNavigatedFrom(args);
-        CrossPlatform.OnBackButtonClicked -= LocalOnBackButtonClicked;
-    }
-    public bool LocalOnBackButtonClicked()
-    {
-        var device = (this.BindingContext as DSPdeviceBlockView)!;
-        if (device!.waitStatus) return true;
-        return device.OnBackButtonClicked();
-    }
-    private void droppedChangeEvent(object? sender, CLframe e)
-    {
-        if (searchPanelByframe((sender as DSPdeviceBlockView)!.opsDSP!.InputOutput, CLframe.PanelSect.leftPanel, e) is { } panel)
-            panel.LBicons_evApperance(e);
-        else if (searchPanelByframe((sender as DSPdeviceBlockView)!.opsDSP!.InputOutput, CLframe.PanelSect.rightPanel, e) is { } panel2)
-            panel2.LBicons_evApperance(e);
-    }
-    private Panel? searchPanelByframe(BlockDefs.InOut inout, CLframe.PanelSect panel_sec, CLframe newFrame)
-    {
-        var modDevice = this.BindingContext as DSPdeviceBlockView;
-        IEnumerable<Panel?> panels = panel_sec switch
-        {
-            CLframe.PanelSect.leftPanel => grdPanel.Children.Where(panel => (panel as Panel)?.StyleId == "leftPanel"),
-            CLframe.PanelSect.rightPanel => grdPanel.Children.Where(panel => (panel as Panel)?.StyleId == "rightPanel"),
-            CLframe.PanelSect.none => new Panel?[] { },
-            _ => new Panel?[] { },
-        };
-        return panels.Where(panel => panel!.BindingContext is ChSectHALView sectView && sectView.opsSect is { } opSect &&
-                                                    (opSect.InputOutput == inout) && (newFrame.CLnumber - 1) / 8 == (opSect.sectionNumber - 1) % ((inout == BlockDefs.InOut.input) ? (modDevice!.opsDSP!.InputBHcount + 1) / 2 : (modDevice!.opsDSP!.OutputBHcount + 1) / 2)).FirstOrDefault() as Panel;
-    }
-
-    private ICLlabelPanel? searchPanelByOContainer(string? containerId)
-    {
-        return grdPanel.Children.Where(panel => ((panel as Panel)?.BindingContext as ChSectHALView)!.opsSect is { } opSect && opSect.thisContainer.idContainer == containerId).FirstOrDefault() as ICLlabelPanel;
-    }
-    #endregion
-
-    private async void ContentPage_Loaded(object? sender, EventArgs e)
-    {
-        if (CrossPlatform.TryGetKeyboardInputOwner(out var owner))
-        {
-            await Task.Delay(10);
-            owner!.Focus();
-        }
-    }
-
-    private async void cmdSetting_Clicked(object? sender, EventArgs e)
-    {
-        await CrossPlatform.NavigateTo(typeof(HostingPage), modDevice);
-    }
-
-    private void cmdRouting_Clicked(object? sender, EventArgs e)
-    {
-        var panel = new RoutingDisplay();
-        panel.CloseAction = () => { panel.IsVisible = false; panel.Clear(); };
-        grdHeadAmp.Children.Add(panel);
-        panel.showingDevice = this.modDevice;
-
-        panel.load();
-        panel.IsVisible = true;
-
-
-    }
-
-    private async void cmdBack_Clicked(object? sender, EventArgs e)
-    {
-        await CrossPlatform.BackOnePage();
-    }
-
     #region Layout
     private Grid grdHeadAmp;
     private QuanoTix.Modules.HeadAmp modHA;
@@ -287,7 +126,7 @@ public partial class DevicePage : ContentPage
             HeightRequest = 30,
             Margin = new Thickness(5, 0, 0, 0),
             ItemsLayout = new GridItemsLayout(ItemsLayoutOrientation.Horizontal) { HorizontalItemSpacing = 3 },
-            ItemTemplate = CreateVUtemplate(),
+            ItemTemplate = CreateChannelBlockTemplate(cmdInputSelect_Tapped, LabelInputSelect_Tapped),
         };
         cvInput.SetBinding(ItemsView.ItemsSourceProperty, new Binding("InputCHobs"));
         cvInput.SetBinding(VisualElement.IsVisibleProperty, new Binding("isInputDSP") { FallbackValue = "false" });
@@ -298,7 +137,7 @@ public partial class DevicePage : ContentPage
             Margin = new Thickness(5, 5, 0, 0),
             HeightRequest = 30,
             ItemsLayout = new GridItemsLayout(ItemsLayoutOrientation.Horizontal) { HorizontalItemSpacing = 3 },
-            ItemTemplate = CreateVUtemplate(),
+            ItemTemplate = CreateChannelBlockTemplate(cmdOutputSelect_Tapped, LabelOutputSelect_Tapped),
         };
         cvOutput.SetBinding(ItemsView.ItemsSourceProperty, new Binding("OutputCHobs"));
         cvOutput.SetBinding(VisualElement.IsVisibleProperty, new Binding("isOutputDSP") { FallbackValue = "false" });
@@ -368,16 +207,6 @@ public partial class DevicePage : ContentPage
         row.Children.Add(new Label { Text = caption, FontAttributes = FontAttributes.Bold });
         row.Children.Add(value);
         return row;
-    }
-
-    private static DataTemplate CreateVUtemplate()
-    {
-        return new DataTemplate(() =>
-        {
-            var bar = new VUbar();
-            bar.SetBinding(VUbar.VUrawProperty, new Binding("VUraw"));
-            return bar;
-        });
     }
 
     private object? FindStaticResource(string key)

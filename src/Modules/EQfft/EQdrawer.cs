@@ -66,7 +66,7 @@ public class EQdrawer
         }
     }
 
-    public void setCureFlat(bool isFlat, int eindex, bool isRedraw)
+    public void setCureFlat(bool isFlat, int eindex, bool isRedraw = false)
     {
         EQDataProperty.curveFlats[eindex] = isFlat;
     }
@@ -80,7 +80,7 @@ public class EQdrawer
         Array.Copy(eData, 0, EQDataProperty.curvePointArray[eindex], 0, 1024);
     }
 
-    public void setGlobalEQData(double[] gData, int chindex)
+    public void setGlobalEQData(double[] gData, int chindex = 0)
     {
         if (gData == null || gData.Length != 1024 || chindex >= 2 || chindex < 0)
         {
@@ -90,7 +90,7 @@ public class EQdrawer
         Array.Copy(gData, EQDataProperty.PointArray[chindex], 1024);
     }
 
-    public void setGlobalPhaseData(double[] pData, int chindex)
+    public void setGlobalPhaseData(double[] pData, int chindex = 0)
     {
         if (pData == null || pData.Length != 1024 || chindex >= 2 || chindex < 0)
         {

@@ -4,6 +4,8 @@ using DSPcore.lib;
 
 namespace QuanoTix.Modules
 {
+    public delegate void ToolsCommand(kStruct.tag_module_header hdr, kStruct.MODULE_TYPE mod, kCOMMAND cmd);
+
     public partial class GEQ : ContentView
     {
         public event ToolsCommand? evnTools;

@@ -1,6 +1,6 @@
 using QuanoTix.Pages;
 using DSPcore.lib;
-using DSPcore.lib.DSPdata;
+using static DSPcore.lib.DSPdata;
 using Microsoft.Maui.Networking;
 
 namespace QuanoTix

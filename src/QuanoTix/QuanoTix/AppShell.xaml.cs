@@ -1,6 +1,6 @@
 using QuanoTix.Pages;
 using DSPcore.lib;
-using DSPcore.lib.DSPdata;
+using static DSPcore.lib.DSPdata;
 
 namespace QuanoTix
 {
@@ -14,7 +14,6 @@ namespace QuanoTix
             tmpLoopCount = kStruct.LoopCount;
 
             Routing.RegisterRoute("DevicePage", typeof(DevicePage));
-            Routing.RegisterRoute("ChannelPage", typeof(ChannelPage));
             Routing.RegisterRoute("DeviceSetting", typeof(DeviceSetting));
             Routing.RegisterRoute("DeviceRouting", typeof(DeviceRouting));
         }

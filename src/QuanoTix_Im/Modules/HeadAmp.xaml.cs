@@ -1,6 +1,6 @@
 using System;
 using DSPcore.lib;
-using DSPcore.lib.kStruct;
+using static DSPcore.lib.kStruct;
 using DSPcore.lib.ViewModels;
 
 

@@ -2,12 +2,8 @@ using Microsoft.Maui;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Graphics;
 using QuanoTix.Modules.EQfft;
-using QuanoTix.Comm;
 using DSPcore.lib;
 using DSPcore.lib.ViewModels;
-using DSPcore.lib.Comm;
-using Schema;
-using DSPcore.lib.WpControl;
 namespace QuanoTix.Modules;
 public partial class FIR : ContentView
 {

@@ -1,6 +1,6 @@
 using DSPcore.lib;
-using DSPcore.lib.DataStruct;
-using DSPcore.lib.kStruct;
+using static DSPcore.lib.DataStruct;
+using static DSPcore.lib.kStruct;
 using DSPcore.lib.ViewModels;
 using System.ComponentModel;
 

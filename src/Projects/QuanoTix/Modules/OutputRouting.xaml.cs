@@ -4,7 +4,7 @@ using System.ComponentModel;
 namespace QuanoTix.Modules;
 
 public partial class OutputRouting :
-    ContentView, INotifyPropertyChanged
+    ContentView
 {
     private kStruct.tag_module_header moddata =
         new kStruct.tag_module_header(0);
@@ -107,13 +107,5 @@ public partial class OutputRouting :
         }
 
         isUpdate = false;
-    }
-
-    public event PropertyChangedEventHandler PropertyChanged;
-
-    protected void OnPropertyChanged(string propertyName)
-    {
-        PropertyChanged?.Invoke(this,
-            new PropertyChangedEventArgs(propertyName));
     }
 }

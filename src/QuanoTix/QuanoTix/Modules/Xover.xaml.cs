@@ -2,9 +2,8 @@ using System.Dynamic;
 using System.Runtime;
 using QuanoTix.Modules.EQfft;
 using QuanoTix.ViewModel;
-using DSPcore.lib.kStruct;
+using static DSPcore.lib.kStruct;
 
-using Mopups.Interfaces;
 using Mopups.Services;
 
 namespace QuanoTix.Modules;
