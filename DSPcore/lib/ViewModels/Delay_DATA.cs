@@ -39,6 +39,7 @@ namespace DSPcore.lib.ViewModels
             {
                 bool bypass = value == kBYPASS.BP ? !ch.DelayBypass : value == kBYPASS.On;
                 Send(c => c.DelayBypass = bypass);
+                if (isSet) { DSPdata.DeviceAr[hdr.DeviceID].Response.BypassRES++; }
                 OnPropertyChanged(nameof(bYPASS));
             }
         }

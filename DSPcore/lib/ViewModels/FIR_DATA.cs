@@ -24,6 +24,7 @@ namespace DSPcore.lib.ViewModels
             {
                 bool bypass = value == kBYPASS.BP ? !ch.FIRbypass : value == kBYPASS.On;
                 Send(c => c.FIRbypass = bypass);
+                if (isSet) { DSPdata.DeviceAr[hdr.DeviceID].Response.BypassRES++; }
                 OnPropertyChanged(nameof(FIR_Bypass));
                 OnPropertyChanged(nameof(FIRbypassStyle));
             }

@@ -38,22 +38,32 @@ namespace DSPcore.lib.ViewModels
             {
                 bool bypass = value == kBYPASS.Effect ? !ch.LimitBypass : value == kBYPASS.On;
                 Send(c => c.LimitBypass = bypass);
+                DSPdata.DeviceAr[hdr.DeviceID].Response.BypassRES++;
                 OnPropertyChanged(nameof(LimiterBypass));
             }
         }
 
-        public void INC(LimiterType typ, Limiter_CMD cmd) => Set(typ, cmd, Get(ch, typ, cmd) + 1);
-        public void DEC(LimiterType typ, Limiter_CMD cmd) => Set(typ, cmd, Get(ch, typ, cmd) - 1);
+        public void INC(LimiterType typ, Limiter_CMD cmd) => Step(typ, cmd, 1);
+        public void DEC(LimiterType typ, Limiter_CMD cmd) => Step(typ, cmd, -1);
+
+        /// <summary>The RMS time constant answers to Attack and to Hold (LIMITview shows it in the Hold row).</summary>
+        private void Step(LimiterType typ, Limiter_CMD cmd, int by)
+        {
+            if (typ == LimiterType.RMS && cmd == Limiter_CMD.Hold) { cmd = Limiter_CMD.Attack; }
+            Set(typ, cmd, Get(ch, typ, cmd) + by);
+        }
 
         /// <summary>Range of a parameter; the peak ones depend on the format.</summary>
         private (int min, int max) Range(LimiterType typ, Limiter_CMD cmd)
         {
             bool multi = format == LimiterFormat.MultiDynamic;
+            // a D-stack internal amp channel takes its hold and release as 0 slow, 1 normal, 2 fast (LIMITview's AMP radios)
+            bool amp = multi && hdr.chindex < new DstackModel(DSPdata.arrDevice[hdr.DeviceID].DeviceDetail.SubModel).OutputAMP * 2;
             return (typ, cmd) switch
             {
                 (LimiterType.PEAK, Limiter_CMD.Thresh) => multi ? (-30, 24) : (0, 100),
-                (LimiterType.PEAK, Limiter_CMD.Hold) => multi ? (0, 202) : (0, 100),
-                (LimiterType.PEAK, Limiter_CMD.Release) => multi ? (5, 1000) : (0, 100),
+                (LimiterType.PEAK, Limiter_CMD.Hold) => amp ? (0, 2) : multi ? (0, 202) : (0, 100),
+                (LimiterType.PEAK, Limiter_CMD.Release) => amp ? (0, 2) : multi ? (5, 1000) : (0, 100),
                 (LimiterType.RMS, Limiter_CMD.Thresh) => (DynamicConstaint.ThreshMin, DynamicConstaint.ThreshMax),
                 (LimiterType.RMS, Limiter_CMD.Attack) => (DynamicConstaint.AttackMin, DynamicConstaint.AttackMax),
                 (LimiterType.RMS, Limiter_CMD.Release) => (DynamicConstaint.ReleaseMin, DynamicConstaint.ReleaseMax),
@@ -133,6 +143,7 @@ namespace DSPcore.lib.ViewModels
             {
                 bool b = value == kBYPASS.Effect ? !ch.LimitBypass : value == kBYPASS.On;
                 Send(c => c.LimitBypass = b);
+                DSPdata.DeviceAr[hdr.DeviceID].Response.BypassRES++;
                 OnPropertyChanged(nameof(bypass));
             }
         }

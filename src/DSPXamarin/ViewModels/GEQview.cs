@@ -58,7 +58,9 @@ namespace QuanoTix.ViewModel
                 {
                     EQ_sections[iter].Gidx = EQsection[iter].gain_idx;
                     EQ_sections[iter].GainStr = EQsection[iter].gain_str;
+                    EQ_sections[iter].Fidx = EQsection[iter].freq_idx;
                     EQ_sections[iter].FreqStr = EQsection[iter].freq_str;
+                    EQ_sections[iter].Qidx = EQsection[iter].q_idx;
                     EQ_sections[iter].Qstr = EQsection[iter].q_str;
                     EQ_sections[iter].Tidx = EQsection[iter].type_idx;
                 }

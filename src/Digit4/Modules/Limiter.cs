@@ -104,7 +104,7 @@ public partial class Limiter : ContentView
         if (RESupdate) return;
 
         Slider s = (Slider)sender;
-        int val = (int)Math.Round(s.Value, 1);
+        int val = (int)Math.Round(s.Value, 0);
 
         if (s.ClassId == "peak")                        // peak用
             LMview.ValueChange(Limiter_CMD.Ratio, LimiterType.P, val);

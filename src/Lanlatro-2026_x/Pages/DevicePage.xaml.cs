@@ -22,6 +22,7 @@ public partial class DevicePage : ContentPage
         Resources.Add("VUdraw", new VUbar());
         Resources.Add("strConverter", new StringToResourceColor());
         Loaded += ContentPage_Loaded;
+        Unloaded += (s, e) => tmrVU.Stop();
 
         // top bar: back button, device info, routing and setting buttons
         var grdTop = new Grid

@@ -55,7 +55,7 @@ public class DELAYview : INotifyPropertyChanged
         OnPropertyChanged(nameof(bSoundSpeed));
         OnPropertyChanged(nameof(bTemperature));
         bDelayMS = DLdata.DelayMS.ToString("0.00");
-        bDelayMeater = TConvert.DelayConverter(DLdata.DelayMS, DSPcore.lib.DelayType.feet);
+        bDelayMeater = TConvert.DelayConverter(DLdata.DelayMS, DSPcore.lib.DelayType.meter);
         OnPropertyChanged(nameof(bDelayMS));
         OnPropertyChanged(nameof(bDelayMeater));
         DelaySlider = (int)(DLdata.DelayMS * 100.0);
@@ -90,14 +90,14 @@ public class DELAYview : INotifyPropertyChanged
         }
         else if (typ == DelayDataType.Delay_Meter)
         {
-            DLdata.DelayMS = (double)TConvert.ConverterDelay(DSPcore.lib.DelayType.feet, value);
+            DLdata.DelayMS = (double)TConvert.ConverterDelay(DSPcore.lib.DelayType.meter, value);
         }
         else if (typ == DelayDataType.Delay_Slider)
         {
             DLdata.Delay = (ushort)value;
             DLdata.SendCurrentData();
             bDelayMS = DLdata.DelayMS.ToString("0.00");
-            bDelayMeater = TConvert.DelayConverter(DLdata.DelayMS, DSPcore.lib.DelayType.feet);
+            bDelayMeater = TConvert.DelayConverter(DLdata.DelayMS, DSPcore.lib.DelayType.meter);
             OnPropertyChanged(nameof(bDelayMS));
             OnPropertyChanged(nameof(bDelayMeater));
         }

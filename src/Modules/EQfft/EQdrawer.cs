@@ -138,6 +138,7 @@ public class EQdrawer
             sIndex = 0;
             eIndex = EQDataProperty.MaxBand;
         }
+        if (BandNumber == 0) { sIndex += EQDataProperty.HPFband; } //no bands (Xover): only the HPF / LPF points
 
         for (int k = sIndex; k < eIndex; k++)
         {

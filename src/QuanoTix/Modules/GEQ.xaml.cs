@@ -110,6 +110,7 @@ namespace QuanoTix.Modules
             EQdraw = new EQdrawer();
             EQdraw.BandNumber = BandNum;// number of band eqs
             EQdraw.DrawQblock = false;
+            EQdraw.isHasHLPF = false;
             EQdraw.onActiveSelectBlockEvent += ActiveSelChanged;
             EQdraw.onFFTMouseMoveEvent += onfftDrawMouseMove;
             EQdraw.InitialDrawData();
@@ -267,7 +268,7 @@ namespace QuanoTix.Modules
 
         private async void onfftDrawMouseMove(int freqindex, int gaindex, int qindex, int pkindex)
         {
-            if (pkindex < 0)
+            if (pkindex < 0 || pkindex >= BandNum)
                 return;
 
             tmpPK = pkindex;
@@ -289,6 +290,7 @@ namespace QuanoTix.Modules
                 {
                     RESupdate = true;
                     BandView.EQsection[pkindex].freq_idx = (ushort)freqindex;
+                    if (EnableGain) BandView.EQsection[pkindex].gain_idx = (short)gaindex;
                     await Task.Run(() =>
                     {
 
@@ -301,7 +303,6 @@ namespace QuanoTix.Modules
                 if (pkindex < BandNum && EnableGain)
                 {
                     RESupdate = true;
-                    BandView.EQsection[pkindex].gain_idx = (short)gaindex;
                     await Task.Run(() =>
                     {
                         BandView.UpdateData(pkindex, kStruct.EQ_CMD.gain);
@@ -398,6 +399,7 @@ namespace QuanoTix.Modules
                 int del = 1;
                 int actBlock = EQdraw.activeSelectBlockIndex;
                 isPanning = true;
+                RESupdate = true;
                 if (isPanning)
                 {
                     if (e.TotalX > SendPoint.X + del)
@@ -423,6 +425,7 @@ namespace QuanoTix.Modules
                         
                     }
                 }
+                RESupdate = false;
             }
             else if (e.StatusType == GestureStatus.Completed)
             {
@@ -452,6 +455,7 @@ namespace QuanoTix.Modules
                 if (e.Scale == 1)
                     return;
 
+                RESupdate = true;
                 if (e.Scale > 1) //rise
                 {
                     BandView.EQsection[EQdraw.activeSelectBlockIndex].DEC(kStruct.EQ_CMD.q);
@@ -464,8 +468,9 @@ namespace QuanoTix.Modules
                 {
                     BandView.UpdateData(EQdraw.activeSelectBlockIndex, kStruct.EQ_CMD.q);
                 });
+                RESupdate = false;
             }
-            if (e.Status == GestureStatus.Started)
+            if (e.Status == GestureStatus.Running)
             {
                 SetEQdata(EQdraw.activeSelectBlockIndex);
                 DrawFFT(EQdraw.activeSelectBlockIndex);

@@ -109,6 +109,8 @@ public partial class PEQ : ContentView
         }
         EQdraw = new EQdrawer();
         EQdraw.BandNumber = BandNum;
+        EQdraw.isHasHLPF = false;
+        EQdraw.DrawQblock = true;
         if(kStruct.SWtype == kStruct.SoftwareType.AirDrop)
         {
             EQdraw.DrawQblock = false;
@@ -284,11 +286,12 @@ public partial class PEQ : ContentView
     }
     private async void onfftDrawMouseMove(int freqindex,int gaindex, int qindex, int pkindex)
     {
-        if (pkindex < 0)
+        if (pkindex < 0 || pkindex >= BandNum)
         {
             return;
         }
         tmpPK = pkindex;
+        RESupdate = true;
         if (freqindex==-101 && qindex != -100)
         {
             BandView.EQsection[pkindex].q_idx = qindex;
@@ -302,6 +305,7 @@ public partial class PEQ : ContentView
             if(pkindex < BandNum)
             {
                 BandView.EQsection[pkindex].freq_idx = (ushort)freqindex;
+                if (EnableGain) BandView.EQsection[pkindex].gain_idx = (short)gaindex;
                 await Task.Run(() =>
                 {
                     BandView.UpdateData(pkindex, kStruct.EQ_CMD.Freq);
@@ -309,13 +313,13 @@ public partial class PEQ : ContentView
             }
             if ((pkindex < BandNum)&&(EnableGain))
             {
-                BandView.EQsection[pkindex].gain_idx = (short)gaindex;
                 await Task.Run(() =>
                 {
                     BandView.UpdateData(pkindex, kStruct.EQ_CMD.Gain);
                 });
             }
         }
+        RESupdate = false;
         DrawEQ(pkindex);
     }
     // Value Change
@@ -395,6 +399,7 @@ public partial class PEQ : ContentView
             int cond = 1;
             idx = EQdraw.activeSelectBlockIndex;
             isPanning = true;
+            RESupdate = true;
             if (isPanning)
             {
                 if(e.TotalX > (SendPoint.X + cond))
@@ -418,6 +423,7 @@ public partial class PEQ : ContentView
                     chk = true;
                 }
             }
+            RESupdate = false;
         }
         else if (e.StatusType == GestureStatus.Completed)
         {
@@ -446,6 +452,7 @@ public partial class PEQ : ContentView
             {
                 return;
             }
+            RESupdate = true;
             if(e.Scale>1)
             {
                 BandView.EQsection[EQdraw.activeSelectBlockIndex].DEC(kStruct.EQ_CMD.LPeq);
@@ -458,8 +465,9 @@ public partial class PEQ : ContentView
             {
                 BandView.UpdateData(EQdraw.activeSelectBlockIndex, kStruct.EQ_CMD.LPeq);
             });
+            RESupdate = false;
         }
-        if(e.Status == GestureStatus.Started)
+        if(e.Status == GestureStatus.Running)
         {
             SetEQdata(EQdraw.activeSelectBlockIndex);
             DrawFFT(EQdraw.activeSelectBlockIndex);

@@ -80,7 +80,7 @@ namespace QuanoTix.ViewModel
             {
                 ChannelData? ch = Channel(blk);
                 if (ch == null) continue;
-                blk.VUlevel = ch.Level;
+                blk.VUlevel = ch.Level + 96;    // dBFS onto the meter's 0..96 dB scale
                 blk.VUlimiter = ch.LimitLevel;
             }
         }

@@ -78,7 +78,7 @@ public partial class FIR : ContentView
             
         
         EQfftGen = new EQfftGenerator(0);
-        EQfftGen.setFFTAdapter(EQdraw, firData.firData, 0, sampleRate / 2);
+        EQfftGen.setFFTAdapter(EQdraw, firData.firData, 0, sampleRate);
 
         grvPhaseLine.Invalidate();
         grvGlobalLine.Invalidate();

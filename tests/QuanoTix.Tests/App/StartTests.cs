@@ -32,4 +32,38 @@ public class StartTests
         foreach (string s in new[] { "QX-4 Demo", "IN4", "P2", "OUT4" })
             Assert.Contains(s, shown);
     }
+
+    [Fact]
+    public void DevicePageBackSettingAndRoutingNavigate()
+    {
+        using var app = new AppFixture();
+        app.OpenDevice();
+        foreach (var (button, page) in new[] { ("SETTING", typeof(Pages.DeviceSetting)), ("Routing", typeof(Pages.DeviceRouting)), ("BACK", typeof(MainPage)) })
+        {
+            AppFixture.Do("tap text=" + button);
+            AppFixture.Until(() => page.IsInstanceOfType(AppFixture.Page), button);
+            if (page == typeof(MainPage)) break;
+            AppFixture.Do("back");
+            AppFixture.Until(() => AppFixture.Page is Pages.DevicePage, "DevicePage again");
+        }
+    }
+
+    [Fact]
+    public void TappingAChannelSelectsItAndShowsItsHeadAmpAndFirstModule()
+    {
+        using var app = new AppFixture();
+        Application.Current.Resources.TryGetValue("CL5ButtonOrange", out var selected);
+        foreach (var (label, name) in new[] { ("IN2", "In 2"), ("P1", "Port 1"), ("OUT1", "Out 1") })
+        {
+            app.SelectChannel(label);
+            HeadAmpTests.Idle();
+            var block = AppFixture.Find("text=" + label);
+            AppFixture.Until(() => block.BindingContext is Models.DSPchannelBlock { isSelect: true }, label + " selected");
+            Assert.Equal(selected, ((VisualElement)block.Parent.Parent).BackgroundColor);
+            Assert.All(new[] { "IN1", "IN2", "P1", "OUT1" }.Where(l => l != label),
+                l => Assert.False(((Models.DSPchannelBlock)AppFixture.Find("text=" + l).BindingContext).isSelect));
+            Assert.Equal(name, ((DSPcore.lib.ViewModels.HA_DATA)AppFixture.Find("modHA").BindingContext).CHname);
+            Assert.True(AppFixture.Find("type=PEQ") is View { IsVisible: true }, "the first module");
+        }
+    }
 }

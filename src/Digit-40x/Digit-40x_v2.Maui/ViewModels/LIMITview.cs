@@ -150,6 +150,8 @@ namespace QuanoTix.ViewModel
                 _before_limPeak_Format = DSPdata.arrDevice[moddata.DeviceID].ModelData.Output_limit_peak;
                 _before_limRMS_Format = DSPdata.arrDevice[moddata.DeviceID].ModelData.Output_limit_rms;
             }
+            (limPeak_Format, _before_limPeak_Format) = (_before_limPeak_Format, limPeak_Format);
+            (limRMS_Format, _before_limRMS_Format) = (_before_limRMS_Format, limRMS_Format);
 
             if (limPeak_Format == LimiterFormat.Dynamic || limPeak_Format==LimiterFormat.MultiDynamic)
                 LimitData = new Limiter_DATA(moddata);
@@ -160,10 +162,8 @@ namespace QuanoTix.ViewModel
                 LimitExpRMSData = new Limiter_EXP_DATA(moddata, LimiterType.RMS);
 
             if (limPeak_Format != _before_limPeak_Format || limRMS_Format != _before_limRMS_Format)
-            {
                 SetMinMax();
-                SetVisible();
-            }
+            SetVisible();
             RESupdate = false;
         }
 
@@ -682,11 +682,11 @@ namespace QuanoTix.ViewModel
                         OnPropertyChanged("bRMSthresh");
                         return;
                     }
-                    if (cmd == Limiter_CMD.Attack)
+                    if (cmd == Limiter_CMD.Attack || cmd == Limiter_CMD.Hold)
                     {
                         LimitData.rmsTC = (UInt16)val;
-                        bRMSattack = LimitData.rmsTC_str;
-                        OnPropertyChanged("bRMSattack");
+                        bRMSHold = LimitData.rmsTC_str;
+                        OnPropertyChanged("bRMSHold");
                         return;
                     }
                     if (cmd == Limiter_CMD.Release)
@@ -752,7 +752,7 @@ namespace QuanoTix.ViewModel
             RESupdate = true;
             if (limType == LimiterType.PEAK)
             {
-                if (limPeak_Format == LimiterFormat.Dynamic)
+                if (limPeak_Format == LimiterFormat.Dynamic || limPeak_Format == LimiterFormat.MultiDynamic)
                 {
                     if (LimitData == null)
                     {
@@ -877,6 +877,7 @@ namespace QuanoTix.ViewModel
                         OnPropertyChanged("PeakDecay");
                         OnPropertyChanged("bPeakDecay");
                     }
+                    UpdateData();
                 }
                 else if (limRMS_Format == LimiterFormat.Limiter4p0)
                 {
@@ -946,7 +947,7 @@ namespace QuanoTix.ViewModel
             RESupdate = true;
             if (limType == LimiterType.PEAK)
             {
-                if (limPeak_Format == LimiterFormat.Dynamic)
+                if (limPeak_Format == LimiterFormat.Dynamic || limPeak_Format == LimiterFormat.MultiDynamic)
                 {
                     if (LimitData == null)
                     {
@@ -1071,6 +1072,7 @@ namespace QuanoTix.ViewModel
                         OnPropertyChanged("PeakDecay");
                         OnPropertyChanged("bPeakDecay");
                     }
+                    UpdateData();
                 }
                 else if (limRMS_Format == LimiterFormat.Limiter4p0)
                 {
