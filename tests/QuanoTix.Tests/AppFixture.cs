@@ -39,6 +39,18 @@ public sealed class AppFixture : IDisposable
 
     public static string Do(string command) => Driver.Execute(command);
 
+    /// <summary>Waits until the page is not busy (a channel or module change is over).</summary>
+    public static void Idle() => Until(() => Find("type=ActivityIndicator") is View { IsVisible: false }, "the page idle");
+
+    /// <summary>Waits for the alert or prompt, answers it (null cancels) and returns what it showed.</summary>
+    public static string Answer(string text)
+    {
+        Until(() => Dialogs.Current != null, "an alert or prompt");
+        string shown = Dialogs.Current.ToString();
+        Do("answer " + text);
+        return shown;
+    }
+
     /// <summary>Taps the device's card and waits for DevicePage with its channels.</summary>
     public void OpenDevice()
     {
@@ -52,6 +64,15 @@ public sealed class AppFixture : IDisposable
         if (Page is not Pages.DevicePage) OpenDevice();
         Do("tap text=" + label);
         Until(() => Find("modHA") is View ha && ha.BindingContext is DSPcore.lib.ViewModels.HA_DATA d && d.NewSession, "the head amp of " + label);
+        Idle();
+    }
+
+    /// <summary>Opens a module of the selected channel (its type name) by tapping the head amp's button.</summary>
+    public static void OpenModule(string button, string module)
+    {
+        Do("tap " + button);
+        Until(() => Find("type=" + module) is View { IsVisible: true }, module);
+        Idle();
     }
 
     public void Dispose()

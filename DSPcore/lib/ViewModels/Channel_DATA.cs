@@ -54,6 +54,13 @@ namespace DSPcore.lib.ViewModels
             }
         }
 
+        /// <summary>Send for a bypass: the head amp's module lights follow Response.BypassRES.</summary>
+        protected void SendBypass(Action<ChannelData> change)
+        {
+            Send(change);
+            if (isSet) { DSPdata.DeviceAr[hdr.DeviceID].Response.BypassRES++; }
+        }
+
         /// <summary>"31.6", "250", "1.00k", "12.6k"</summary>
         protected static string FreqString(double f)
         {

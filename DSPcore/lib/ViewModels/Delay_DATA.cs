@@ -38,8 +38,7 @@ namespace DSPcore.lib.ViewModels
             set
             {
                 bool bypass = value == kBYPASS.BP ? !ch.DelayBypass : value == kBYPASS.On;
-                Send(c => c.DelayBypass = bypass);
-                if (isSet) { DSPdata.DeviceAr[hdr.DeviceID].Response.BypassRES++; }
+                SendBypass(c => c.DelayBypass = bypass);
                 OnPropertyChanged(nameof(bYPASS));
             }
         }

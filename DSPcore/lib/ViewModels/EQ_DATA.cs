@@ -40,7 +40,7 @@ namespace DSPcore.lib.ViewModels
         {
             bool bypass = ToggleBypass;
             void flip(ChannelData c) { if (peq) { c.PEQbypass = bypass; } else { c.GEQbypass = bypass; } }
-            if (send) { Send(flip); } else { flip(ch); }
+            if (send) { SendBypass(flip); } else { flip(ch); }
             OnPropertyChanged(nameof(ToggleBypass));
         }
 

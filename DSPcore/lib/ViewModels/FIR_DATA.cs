@@ -23,8 +23,7 @@ namespace DSPcore.lib.ViewModels
             set
             {
                 bool bypass = value == kBYPASS.BP ? !ch.FIRbypass : value == kBYPASS.On;
-                Send(c => c.FIRbypass = bypass);
-                if (isSet) { DSPdata.DeviceAr[hdr.DeviceID].Response.BypassRES++; }
+                SendBypass(c => c.FIRbypass = bypass);
                 OnPropertyChanged(nameof(FIR_Bypass));
                 OnPropertyChanged(nameof(FIRbypassStyle));
             }

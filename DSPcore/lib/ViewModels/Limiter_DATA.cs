@@ -37,8 +37,7 @@ namespace DSPcore.lib.ViewModels
             set
             {
                 bool bypass = value == kBYPASS.Effect ? !ch.LimitBypass : value == kBYPASS.On;
-                Send(c => c.LimitBypass = bypass);
-                DSPdata.DeviceAr[hdr.DeviceID].Response.BypassRES++;
+                SendBypass(c => c.LimitBypass = bypass);
                 OnPropertyChanged(nameof(LimiterBypass));
             }
         }
@@ -142,8 +141,7 @@ namespace DSPcore.lib.ViewModels
             set
             {
                 bool b = value == kBYPASS.Effect ? !ch.LimitBypass : value == kBYPASS.On;
-                Send(c => c.LimitBypass = b);
-                DSPdata.DeviceAr[hdr.DeviceID].Response.BypassRES++;
+                SendBypass(c => c.LimitBypass = b);
                 OnPropertyChanged(nameof(bypass));
             }
         }

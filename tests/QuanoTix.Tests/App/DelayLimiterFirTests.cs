@@ -36,11 +36,8 @@ public class DelayLimiterFirTests
     {
         app.SelectChannel(channel);
         string name = (channel.StartsWith("IN") ? "In " : "Out ") + channel[^1];
-        AppFixture.Until(() => AppFixture.Find("text=" + name) != null && AppFixture.Find("type=ActivityIndicator") is View { IsVisible: false },
-            "the channel selected");
-        AppFixture.Do("tap text=" + button);
-        AppFixture.Until(() => AppFixture.Find("type=" + module) is View { IsVisible: true }
-                               && AppFixture.Find("type=ActivityIndicator") is View { IsVisible: false }, module);
+        AppFixture.Until(() => AppFixture.Find("text=" + name) != null, "the channel selected");
+        AppFixture.OpenModule("text=" + button, module);
     }
 
     static void Prompt(string target, string text)

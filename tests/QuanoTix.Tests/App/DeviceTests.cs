@@ -21,23 +21,14 @@ public class DeviceTests
         AppFixture.Until(() => AppFixture.Page is T, typeof(T).Name);
     }
 
-    /// <summary>Waits for the alert or prompt, answers it (null cancels) and returns what it showed.</summary>
-    static string Answer(string text)
-    {
-        AppFixture.Until(() => Dialogs.Current != null, "an alert or prompt");
-        string shown = Dialogs.Current.ToString();
-        AppFixture.Do("answer " + text);
-        return shown;
-    }
+    static string Answer(string text) => AppFixture.Answer(text);
 
     [Fact]
     public void OutputRoutingSourceCheckboxesSetTheRoutingMask()
     {
         using var app = new AppFixture();
         app.SelectChannel("OUT2");
-        AppFixture.Until(() => AppFixture.Find("type=ActivityIndicator") is VisualElement { IsVisible: false }, "the channel selected");
-        AppFixture.Do("tap class=routing");
-        AppFixture.Until(() => AppFixture.Find("type=OutputRouting") is VisualElement { IsVisible: true }, "OutputRouting");
+        AppFixture.OpenModule("class=routing", "OutputRouting");
         // L = IN1 (to OUT1, OUT3), R = IN2 (to OUT2, OUT4)
         Assert.Equal((false, true), (Checked("type=CheckBox#1"), Checked("type=CheckBox#2")));
         AppFixture.Do("set type=CheckBox#1 true");

@@ -24,27 +24,22 @@ public class EQTests
         return shown;
     }
 
-    static void Shown(string module) => AppFixture.Until(() => AppFixture.Find("type=" + module) is View { IsVisible: true }
-        && AppFixture.Find("type=ActivityIndicator") is View { IsVisible: false }, module);
-
     static void Answer(string text)
     {
-        AppFixture.Until(() => Dialogs.Current != null, "an alert or prompt");
-        Do("answer " + text);
+        AppFixture.Answer(text);
+        Do("");
     }
 
     static void OpenPEQ(AppFixture app)
     {
         app.SelectChannel("OUT1");
-        Shown("PEQ");
+        AppFixture.Until(() => AppFixture.Find("type=PEQ") is View { IsVisible: true }, "PEQ");
     }
 
     static void OpenGEQ(AppFixture app)
     {
         app.SelectChannel("IN1");
-        AppFixture.Until(() => AppFixture.Find("type=ActivityIndicator") is View { IsVisible: false }, "idle");
-        Do("tap text=GEQ");
-        Shown("GEQ");
+        AppFixture.OpenModule("text=GEQ", "GEQ");
     }
 
     /// <summary>The band's curve is EQfftCalculate's response of what the device holds, and its point sits at its frequency and gain.</summary>
@@ -218,10 +213,8 @@ public class EQTests
         using var app = new AppFixture();
         app.Device.Data["output"][0]["HPF"]["freq_idx"] = 65;  // 89 Hz, between the PEQ's points and Q blocks
         OpenPEQ(app);
-        Do("tap text=XOVER");
-        Shown("Xover");
-        Do("tap text=PEQ");
-        Shown("PEQ");
+        AppFixture.OpenModule("text=XOVER", "Xover");
+        AppFixture.OpenModule("text=PEQ", "PEQ");
         var p = EQdrawer.EQDataProperty;
         AppFixture.Until(() => p.PointArray[0].All(v => Math.Abs(v) < 1e-6), "a flat PEQ curve (no crossover in it)");
         var d = new EQdrawer();                 // where the crossover's HPF point was: nothing to drag
@@ -229,12 +222,8 @@ public class EQTests
         Do("point grdGraph moved 400 100");
         Do("point grdGraph released 400 100");
 
-        app.SelectChannel("IN1");
-        AppFixture.Until(() => AppFixture.Find("type=ActivityIndicator") is View { IsVisible: false }, "idle");
-        Do("tap text=GEQ");
-        Shown("GEQ");
-        Do("tap text=PEQ");
-        Shown("PEQ");
+        OpenGEQ(app);
+        AppFixture.OpenModule("text=PEQ", "PEQ");
         Assert.True(d.DrawQblock);
     }
 }

@@ -7,15 +7,11 @@ namespace QuanoTix.Tests.App;
 [Collection("Core")]
 public class HeadAmpTests
 {
-    /// <summary>Waits until the page is not busy (a channel or module change is over).</summary>
-    internal static void Idle() => AppFixture.Until(() => AppFixture.Find("type=ActivityIndicator") is View { IsVisible: false }, "the page idle");
-
     /// <summary>Double taps target, which opens a prompt, and answers it.</summary>
     static void Prompt(string target, string answer)
     {
         AppFixture.Do($"tap {target} 2");
-        AppFixture.Until(() => Dialogs.Current != null, "the prompt of " + target);
-        Dialogs.Answer(answer);
+        AppFixture.Answer(answer);
         UiLoop.RunFor(100);
     }
 
@@ -27,7 +23,7 @@ public class HeadAmpTests
     {
         using var app = new AppFixture();
         app.SelectChannel("IN1");
-        Idle();
+        AppFixture.Idle();
         JsonNode In1() => app.Device.Data["input"][0];
         AppFixture.Do("tap text=+");
         AppFixture.Do("tap text=+");
@@ -56,7 +52,7 @@ public class HeadAmpTests
     {
         using var app = new AppFixture();
         app.SelectChannel("OUT1");
-        Idle();
+        AppFixture.Idle();
         JsonNode Out1() => app.Device.Data["output"][0];
         Prompt("text=0.0", "3");
         Stored(Out1, "Gain", "30");
@@ -77,10 +73,10 @@ public class HeadAmpTests
             ("OUT1", "LIMIT", "Limiter"), ("OUT1", "Routing#2", "OutputRouting"), ("OUT1", "PEQ", "PEQ"), ("IN1", "GEQ", "GEQ") })
         {
             app.SelectChannel(channel);
-            Idle();
+            AppFixture.Idle();
             AppFixture.Do("tap text=" + button);
             AppFixture.Until(() => AppFixture.Find("type=" + module) is View { IsVisible: true }, button + " opening " + module);
-            Idle();
+            AppFixture.Idle();
         }
     }
 }

@@ -56,7 +56,7 @@ public class StartTests
         foreach (var (label, name) in new[] { ("IN2", "In 2"), ("P1", "Port 1"), ("OUT1", "Out 1") })
         {
             app.SelectChannel(label);
-            HeadAmpTests.Idle();
+            AppFixture.Idle();
             var block = AppFixture.Find("text=" + label);
             AppFixture.Until(() => block.BindingContext is Models.DSPchannelBlock { isSelect: true }, label + " selected");
             Assert.Equal(selected, ((VisualElement)block.Parent.Parent).BackgroundColor);

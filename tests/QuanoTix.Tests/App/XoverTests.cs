@@ -35,7 +35,7 @@ public class XoverTests
     {
         using var app = new AppFixture();
         app.SelectChannel("OUT1");
-        HeadAmpTests.Idle();
+        AppFixture.Idle();
         AppFixture.Do("tap text=XOVER");
         AppFixture.Until(() => AppFixture.Find("type=Xover") is View { IsVisible: true }, "the crossover");
         JsonNode Filter(string f) => app.Device.Data["output"][0][f];
