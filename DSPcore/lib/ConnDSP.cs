@@ -176,7 +176,7 @@ namespace DSPcore.lib
                 case "levels":
                     foreach (double[] l in m.levels)
                     {
-                        ChannelData[] side = (IOside)l[0] switch { IOside.OUT => dev.OutputData, IOside.PORT_IN => dev.PortInputData, _ => dev.InputData };
+                        ChannelData[] side = dev.GetSide((IOside)l[0]);
                         if (l[1] < side.Length)
                         {
                             side[(int)l[1]].Level = l[2];

@@ -1,7 +1,7 @@
 namespace DSPcore.lib
 {
     /// <summary>The core's device database. The three lists share one index: the DeviceID of a module header.</summary>
-    public static partial class DSPdata
+    public static class DSPdata
     {
         public static kStruct.tag_module_header MainModData = new(0);
         public static List<DeviceData> arrDevice = [];
@@ -9,17 +9,7 @@ namespace DSPcore.lib
         public static List<DeviceDetail> arrDetail = [];
 
         /// <summary>The channel a module header points at (IN/INPUT/Input, OUT/OUTPUT or PORT_IN).</summary>
-        public static ChannelData GetChannel(kStruct.tag_module_header hdr)
-        {
-            DeviceData dev = arrDevice[hdr.DeviceID];
-            ChannelData[] side = hdr.IOside switch
-            {
-                IOside.OUT => dev.OutputData,
-                IOside.PORT_IN => dev.PortInputData,
-                _ => dev.InputData,
-            };
-            return side[hdr.chindex];
-        }
+        public static ChannelData GetChannel(kStruct.tag_module_header hdr) => arrDevice[hdr.DeviceID].GetSide(hdr.IOside)[hdr.chindex];
     }
 
     /// <summary>Identity, model and channels of one device, as it answered discovery and its scene.</summary>
@@ -36,6 +26,14 @@ namespace DSPcore.lib
         public ChannelData[] InputData = [];
         public ChannelData[] OutputData = [];
         public ChannelData[] PortInputData = [];
+
+        /// <summary>The channels of one side: OUT/OUTPUT, PORT_IN, else the inputs.</summary>
+        public ChannelData[] GetSide(IOside side) => side switch
+        {
+            IOside.OUT => OutputData,
+            IOside.PORT_IN => PortInputData,
+            _ => InputData,
+        };
         // device settings
         public bool isDstack;
         public byte BatteryType, BatteryString;

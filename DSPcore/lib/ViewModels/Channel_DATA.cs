@@ -37,13 +37,7 @@ namespace DSPcore.lib.ViewModels
             ManageDSP.SET_CHANNEL(hdr);
             if (c.Link == 0) { return; }
 
-            DeviceData dev = DSPdata.arrDevice[hdr.DeviceID];
-            ChannelData[] side = hdr.IOside switch
-            {
-                IOside.OUT => dev.OutputData,
-                IOside.PORT_IN => dev.PortInputData,
-                _ => dev.InputData,
-            };
+            ChannelData[] side = DSPdata.arrDevice[hdr.DeviceID].GetSide(hdr.IOside);
             for (int i = 0; i < side.Length; i++)
             {
                 if (i == hdr.chindex || side[i].Link != c.Link) { continue; }

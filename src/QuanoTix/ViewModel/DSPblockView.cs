@@ -112,7 +112,8 @@ namespace QuanoTix.ViewModel
         {
             try
             {
-                PingReply reply = await new Ping().SendPingAsync(blk.IP, 300);
+                using Ping ping = new();
+                PingReply reply = await ping.SendPingAsync(blk.IP, 300);
                 blk.bPing = reply.Status == IPStatus.Success ? reply.RoundtripTime + " ms" : reply.Status.ToString();
             }
             catch (Exception)

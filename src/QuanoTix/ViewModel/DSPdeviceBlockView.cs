@@ -93,8 +93,7 @@ namespace QuanoTix.ViewModel
 
         private ChannelData? Channel(DSPchannelBlock blk)
         {
-            DeviceData dev = Device;
-            ChannelData[] data = blk.side == IOside.OUT ? dev.OutputData : blk.side == IOside.PORT_IN ? dev.PortInputData : dev.InputData;
+            ChannelData[] data = Device.GetSide(blk.side);
             int index = blk.side == IOside.PORT_IN ? blk.ID - inputNum : blk.ID;
             return index < data.Length ? data[index] : null;
         }
