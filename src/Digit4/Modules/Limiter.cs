@@ -315,7 +315,7 @@ public partial class Limiter : ContentView
     // ホールド時間のRadBoxが変更されたとき
     private void rdoHold_CheckedChanged(object sender, CheckedChangedEventArgs e)
     {
-        if (RESupdate) return;
+        if (RESupdate || !e.Value) return;
 
         RadioButton rdo = (RadioButton)sender;
 
@@ -330,7 +330,7 @@ public partial class Limiter : ContentView
     // リリース時間のRadBoxが変更されたとき
     private void rdoRelease_CheckedChanged(object sender, CheckedChangedEventArgs e)
     {
-        if (RESupdate) return;
+        if (RESupdate || !e.Value) return;
 
         RadioButton rdo = (RadioButton)sender;
 

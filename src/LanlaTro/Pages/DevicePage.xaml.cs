@@ -330,6 +330,7 @@ public partial class DevicePage : ContentPage
                 if (modGEQ == null)
                 {
                     modGEQ = new GEQ(DSPdata.MainModData);
+                    modGEQ.evnTools += cmdTools;
                     grdPanel.Children.Add(modGEQ);
                 }
                 else

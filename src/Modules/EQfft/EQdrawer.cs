@@ -327,7 +327,7 @@ public class EQdrawer
         if (EQDataProperty.PKMouSelectingQindex >= 0 && DrawQblock)
         {
             int _PKMouSelectQindex = EQDataProperty.PKMouSelectingQindex;
-            if (activeLine == FFT_LINE.FFTII)
+            if (EQDataProperty.isSupportMutiLine && activeLine == FFT_LINE.FFTII)
             {
                 _PKMouSelectQindex += EQDataProperty.MaxBand;
             }

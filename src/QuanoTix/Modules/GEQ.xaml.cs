@@ -225,7 +225,7 @@ namespace QuanoTix.Modules
                         grvWaveBand[n].Invalidate();
                     }
                 });
-                t1.Start();
+                MainThread.BeginInvokeOnMainThread(t1.RunSynchronously);
 
                 Task t2 = new Task(() =>
                 {
@@ -234,13 +234,13 @@ namespace QuanoTix.Modules
                         grvMainBlock[n].Invalidate();
                     }
                 });
-                t2.Start();
+                MainThread.BeginInvokeOnMainThread(t2.RunSynchronously);
 
                 Task t3 = new Task(() =>
                 {
                     grvGlobalLine.Invalidate();
                 }); 
-                t3.Start();
+                MainThread.BeginInvokeOnMainThread(t3.RunSynchronously);
             }
         }
 
@@ -427,7 +427,7 @@ namespace QuanoTix.Modules
                 }
                 RESupdate = false;
             }
-            else if (e.StatusType == GestureStatus.Completed)
+            else if (e.StatusType == GestureStatus.Completed || e.StatusType == GestureStatus.Canceled)
             {
                 isPanning = false;
             }

@@ -425,7 +425,7 @@ public partial class PEQ : ContentView
             }
             RESupdate = false;
         }
-        else if (e.StatusType == GestureStatus.Completed)
+        else if (e.StatusType == GestureStatus.Completed || e.StatusType == GestureStatus.Canceled)
         {
             isPanning = false;
         }

@@ -34,6 +34,15 @@ public class DeviceTests
         AppFixture.Do("set type=CheckBox#1 true");
         AppFixture.Do("set type=CheckBox#2 false");
         AppFixture.Until(() => SendTo(app, 0) == 0b0111 && SendTo(app, 1) == 0b1000, "the routing on the device");
+
+        // a model with one input has no R source: its box changes nothing
+        var inputs = app.Device.Data["input"].AsArray();
+        while (inputs.Count > 1) inputs.RemoveAt(1);
+        AppFixture.Until(() => DSPdata.arrDevice[0].ModelData.Input_DSP == 1, "the one-input model");
+        app.SelectChannel("OUT1");
+        AppFixture.Do("set type=CheckBox#2 true");
+        AppFixture.Do("wait 200");
+        Assert.Equal(0b0111ul, SendTo(app, 0));
     }
 
     [Fact]

@@ -856,26 +856,26 @@ namespace QuanoTix.ViewModel
                     if (cmd == Limiter_CMD.Thresh)
                     {
                         LimitData.INC(LimiterType.RMS, Limiter_CMD.Thresh);
-                        PeakThresh = LimitData.peakThresh;
-                        bPeakThresh = LimitData.peakThresh_str;
-                        OnPropertyChanged("PeakThresh");
-                        OnPropertyChanged("bPeakThresh");
+                        RMSthresh = LimitData.rmsThresh;
+                        bRMSthresh = LimitData.rmsThresh_str;
+                        OnPropertyChanged("RMSthresh");
+                        OnPropertyChanged("bRMSthresh");
                     }
                     else if (cmd == Limiter_CMD.Hold)
                     {
                         LimitData.INC(LimiterType.RMS, Limiter_CMD.Hold);
-                        PeakHold = LimitData.peakHold;
-                        bPeakHold = LimitData.peakHold_str;
-                        OnPropertyChanged("PeakHold");
-                        OnPropertyChanged("bPeakHold");
+                        RMSHold = LimitData.rmsTC;
+                        bRMSHold = LimitData.rmsTC_str;
+                        OnPropertyChanged("RMSHold");
+                        OnPropertyChanged("bRMSHold");
                     }
                     else if (cmd == Limiter_CMD.Release)
                     {
                         LimitData.INC(LimiterType.RMS, Limiter_CMD.Release);
-                        PeakDecay = LimitData.peakDecay;
-                        bPeakDecay = LimitData.peakDecay_str;
-                        OnPropertyChanged("PeakDecay");
-                        OnPropertyChanged("bPeakDecay");
+                        RMSDecay = LimitData.rmsDecay;
+                        bRMSDecay = LimitData.rmsDecay_str;
+                        OnPropertyChanged("RMSDecay");
+                        OnPropertyChanged("bRMSDecay");
                     }
                     UpdateData();
                 }
@@ -1051,26 +1051,26 @@ namespace QuanoTix.ViewModel
                     if (cmd == Limiter_CMD.Thresh)
                     {
                         LimitData.DEC(LimiterType.RMS, Limiter_CMD.Thresh);
-                        PeakThresh = LimitData.peakThresh;
-                        bPeakThresh = LimitData.peakThresh_str;
-                        OnPropertyChanged("PeakThresh");
-                        OnPropertyChanged("bPeakThresh");
+                        RMSthresh = LimitData.rmsThresh;
+                        bRMSthresh = LimitData.rmsThresh_str;
+                        OnPropertyChanged("RMSthresh");
+                        OnPropertyChanged("bRMSthresh");
                     }
                     else if (cmd == Limiter_CMD.Hold)
                     {
                         LimitData.DEC(LimiterType.RMS, Limiter_CMD.Hold);
-                        PeakHold = LimitData.peakHold;
-                        bPeakHold = LimitData.peakHold_str;
-                        OnPropertyChanged("PeakHold");
-                        OnPropertyChanged("bPeakHold");
+                        RMSHold = LimitData.rmsTC;
+                        bRMSHold = LimitData.rmsTC_str;
+                        OnPropertyChanged("RMSHold");
+                        OnPropertyChanged("bRMSHold");
                     }
                     else if (cmd == Limiter_CMD.Release)
                     {
                         LimitData.DEC(LimiterType.RMS, Limiter_CMD.Release);
-                        PeakDecay = LimitData.peakDecay;
-                        bPeakDecay = LimitData.peakDecay_str;
-                        OnPropertyChanged("PeakDecay");
-                        OnPropertyChanged("bPeakDecay");
+                        RMSDecay = LimitData.rmsDecay;
+                        bRMSDecay = LimitData.rmsDecay_str;
+                        OnPropertyChanged("RMSDecay");
+                        OnPropertyChanged("bRMSDecay");
                     }
                     UpdateData();
                 }

@@ -59,7 +59,7 @@ namespace QuanoTix.Knob
 			get { return (float)GetValue(ValueProperty); }
 			set
 			{
-				if (RenderValue == value) { return; }
+				if (RenderValue == value && Value == value) { return; }
 				SetValue(ValueProperty, value);
 				Invalidate(); return;
 			}

@@ -48,7 +48,7 @@ public partial class OutputRouting :
         {
             _isRoutingR = value;
             if (isUpdate) return;
-            if (inputDSPsendTO.Length == 0) return;
+            if (inputDSPsendTO.Length <= SourceR) return;
 
             var nowR = TConvert.GetUBit(inputDSPsendTO[SourceR], (byte)moddata.chindex);
             if (nowR == _isRoutingR)

@@ -207,9 +207,9 @@ public class EQfftGenerator
         bool hasHPF = fftDrawer.isHasHLPF;
         bool isThroughLine = fftDrawer.isSupportMutiLine;
 
-        lock (stateObject) // Locking for concurrent
+        new Thread(() =>
         {
-            new Thread(() =>
+            lock (stateObject) // Locking for concurrent
             {
                 // Clear out global
                 clearWaveEQData();
@@ -275,8 +275,23 @@ public class EQfftGenerator
                         }
                     }
                 }
-            }).Start();
-        }
+                // Copy from raw data
+                for (int i = 0; i < EQ_BandNum * 2; i++)
+                {
+                    fftDrawer.set_CurveEQData(i, s_EQData[i]);
+                }
+                if (hasHPF)
+                {
+                    fftDrawer.set_CurveEQData(HPFband, s_EQData[HPFband]);
+                    fftDrawer.set_CurveEQData(LPFband, s_EQData[LPFband]);
+                }
+                fftDrawer.setGlobalEQData(gEQData); // upper line
+                if (isThroughLine)
+                {
+                    fftDrawer.setGlobalEQData(gEQDataII, 1); // low line
+                }
+            }
+        }).Start();
     }
     /// <summary>
     /// FIR Module entry

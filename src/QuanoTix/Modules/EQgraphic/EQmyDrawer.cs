@@ -97,7 +97,7 @@ public class EQmainBlock : EQdrawer, IDrawable
 
         // get active data object index (band or hb or lb)
         int getidx = EQdrawer.EQDataProperty.chindex == 0 ? eindex : eindex + EQdrawer.EQDataProperty.BandNumber;
-        if (getidx >= EQdrawer.EQDataProperty.BandNumber)
+        if (eindex >= EQdrawer.EQDataProperty.BandNumber)
         {
             // check has HLPF => isHLPF
             if (!EQdrawer.EQDataProperty.isHasHLPF)

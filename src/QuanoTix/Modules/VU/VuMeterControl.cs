@@ -25,14 +25,14 @@ public class VUbar : BindableObject, IDrawable
 
     public void Draw( ICanvas canvas, RectF dirtyRect )
     {
+        // Background rectangle
+        canvas.FillColor = Colors.Black;
+        canvas.FillRectangle(dirtyRect);
+
         // Long diagonal line
         canvas.StrokeColor = Colors.Red;
         canvas.StrokeSize = 1;
         canvas.DrawLine(new Point(0,0), new Point(dirtyRect.Width, dirtyRect.Height));
-
-        // Background rectangle
-        canvas.FillColor = Colors.Black;
-        canvas.FillRectangle(dirtyRect);
 
         canvas.FillColor = Colors.Green;
         canvas.FillRectangle(new RectF(dirtyRect.Left, dirtyRect.Top, dirtyRect.Width * VUlevel / 100, dirtyRect.Height));

@@ -272,7 +272,7 @@ public partial class Xover : ContentView
                 }
             }
         }
-        else if(e.StatusType == GestureStatus.Completed)
+        else if(e.StatusType == GestureStatus.Completed || e.StatusType == GestureStatus.Canceled)
         {
             isPanning = false;
         }
@@ -371,20 +371,20 @@ public partial class Xover : ContentView
 
     void HPFon_Tapped(object sender, TappedEventArgs e)
     {
-        XoverData.Set_Bypass(EQ_CMD.SET_HPBYPASS);
         if (!isCreated)
         {
             return;
         }
+        XoverData.Set_Bypass(EQ_CMD.SET_HPBYPASS);
         DrawFFT();
     }
     void LPFon_Tapped(object sender, TappedEventArgs e)
     {
-        XoverData.Set_Bypass(EQ_CMD.SET_LPBYPASS);
         if (!isCreated)
         {
             return;
         }
+        XoverData.Set_Bypass(EQ_CMD.SET_LPBYPASS);
         DrawFFT();
     }
     void Slider_ValueChanged(object sender, ValueChangedEventArgs e)
