@@ -1,5 +1,0 @@
-namespace QuanoTix.Pages;
-
-public partial class DeviceSetting : ContentPage
-{
-}
