@@ -32,7 +32,7 @@ namespace DSPcore.lib
     /// <summary>Numbered as MAUI's NetworkAccess, which the app casts into it.</summary>
     public enum NetworkAccessType : byte { Unknown = 0, None = 1, Local = 2, ConstrainedInternet = 3, Internet = 4 }
 
-    public enum LimiterType : byte { PEAK = 0, P = PEAK, RMS = 1, V = RMS }
+    public enum LimiterType : byte { PEAK = 0, RMS = 1 }
 
     public enum Limiter_CMD : byte { Thresh, Ratio, Attack, Hold, Release, Knee }
 

@@ -93,9 +93,9 @@ public partial class Limiter : ContentView
         int val = (int)Math.Round(s.Value, 0);
 
         if (s.ClassId == "peak")                        // peak用
-            LMview.ValueChange(Limiter_CMD.Thresh, LimiterType.P, val);
+            LMview.ValueChange(Limiter_CMD.Thresh, LimiterType.PEAK, val);
         else if (s.ClassId == "rms")                   // rms用
-            LMview.ValueChange(Limiter_CMD.Thresh, LimiterType.V, val);
+            LMview.ValueChange(Limiter_CMD.Thresh, LimiterType.RMS, val);
     }
 
     // レシオ用スライダ変更
@@ -107,9 +107,9 @@ public partial class Limiter : ContentView
         int val = (int)Math.Round(s.Value, 0);
 
         if (s.ClassId == "peak")                        // peak用
-            LMview.ValueChange(Limiter_CMD.Ratio, LimiterType.P, val);
+            LMview.ValueChange(Limiter_CMD.Ratio, LimiterType.PEAK, val);
         else if (s.ClassId == "rms")                   // rms用
-            LMview.ValueChange(Limiter_CMD.Ratio, LimiterType.V, val);
+            LMview.ValueChange(Limiter_CMD.Ratio, LimiterType.RMS, val);
     }
     // アタック用スライダ変更
     private void sldRMSattack_ValueChanged(object sender, ValueChangedEventArgs e)
@@ -120,9 +120,9 @@ public partial class Limiter : ContentView
         int val = (int)Math.Round(s.Value, 0);
 
         if (s.ClassId == "peak")                        // peak用
-            LMview.ValueChange(Limiter_CMD.Attack, LimiterType.P, val);
+            LMview.ValueChange(Limiter_CMD.Attack, LimiterType.PEAK, val);
         else if (s.ClassId == "rms")                   // rms用
-            LMview.ValueChange(Limiter_CMD.Attack, LimiterType.V, val);
+            LMview.ValueChange(Limiter_CMD.Attack, LimiterType.RMS, val);
     }
     // ホールド用スライダ変更
     private void sldRMShold_ValueChanged(object sender, ValueChangedEventArgs e)
@@ -133,9 +133,9 @@ public partial class Limiter : ContentView
         int val = (int)Math.Round(s.Value, 0);
 
         if (s.ClassId == "peak")                        // peak用
-            LMview.ValueChange(Limiter_CMD.Hold, LimiterType.P, val);
+            LMview.ValueChange(Limiter_CMD.Hold, LimiterType.PEAK, val);
         else if (s.ClassId == "rms")                   // rms用
-            LMview.ValueChange(Limiter_CMD.Hold, LimiterType.V, val);
+            LMview.ValueChange(Limiter_CMD.Hold, LimiterType.RMS, val);
     }
     // リリース用スライダ変更
     private void sldRMSrel_ValueChanged(object sender, ValueChangedEventArgs e)
@@ -146,9 +146,9 @@ public partial class Limiter : ContentView
         int val = (int)Math.Round(s.Value, 0);
 
         if (s.ClassId == "peak")                        // peak用
-            LMview.ValueChange(Limiter_CMD.Release, LimiterType.P, val);
+            LMview.ValueChange(Limiter_CMD.Release, LimiterType.PEAK, val);
         else if (s.ClassId == "rms")                   // rms用
-            LMview.ValueChange(Limiter_CMD.Release, LimiterType.V, val);
+            LMview.ValueChange(Limiter_CMD.Release, LimiterType.RMS, val);
     }
     // ニー用スライダ変更
     private void sldRMSknee_ValueChanged(object sender, ValueChangedEventArgs e)
@@ -159,9 +159,9 @@ public partial class Limiter : ContentView
         int val = (int)Math.Round(s.Value, 0);
 
         if (s.ClassId == "peak")                        // peak用
-            LMview.ValueChange(Limiter_CMD.Knee, LimiterType.P, val);
+            LMview.ValueChange(Limiter_CMD.Knee, LimiterType.PEAK, val);
         else if (s.ClassId == "rms")                   // rms用
-            LMview.ValueChange(Limiter_CMD.Knee, LimiterType.V, val);
+            LMview.ValueChange(Limiter_CMD.Knee, LimiterType.RMS, val);
     }
 
     // さらに右に値を増やす
@@ -171,9 +171,9 @@ public partial class Limiter : ContentView
         Border b = (Border)sender;
 
         if (b.ClassId == "peak")                         // peak用
-            LMview.ValueINC(Limiter_CMD.Thresh, LimiterType.P);
+            LMview.ValueINC(Limiter_CMD.Thresh, LimiterType.PEAK);
         else if (b.ClassId == "rms")                     // rms用
-            LMview.ValueINC(Limiter_CMD.Thresh, LimiterType.V);
+            LMview.ValueINC(Limiter_CMD.Thresh, LimiterType.RMS);
 
         RESupdate = false;
     }
@@ -183,9 +183,9 @@ public partial class Limiter : ContentView
         Border b = (Border)sender;
 
         if (b.ClassId == "peak")                         // peak用
-            LMview.ValueDEC(Limiter_CMD.Thresh, LimiterType.P);
+            LMview.ValueDEC(Limiter_CMD.Thresh, LimiterType.PEAK);
         else if (b.ClassId == "rms")                     // rms用
-            LMview.ValueDEC(Limiter_CMD.Thresh, LimiterType.V);
+            LMview.ValueDEC(Limiter_CMD.Thresh, LimiterType.RMS);
     }
 
     // さらに右に値を増やす
@@ -194,9 +194,9 @@ public partial class Limiter : ContentView
         Border b = (Border)sender;
 
         if (b.ClassId == "peak")                         // peak用
-            LMview.ValueINC(Limiter_CMD.Ratio, LimiterType.P);
+            LMview.ValueINC(Limiter_CMD.Ratio, LimiterType.PEAK);
         else if (b.ClassId == "rms")                     // rms用
-            LMview.ValueINC(Limiter_CMD.Ratio, LimiterType.V);
+            LMview.ValueINC(Limiter_CMD.Ratio, LimiterType.RMS);
     }
     // さらに左に値を減らす
     private void tapRatiokDEC_Tapped(object sender, TappedEventArgs e)
@@ -204,9 +204,9 @@ public partial class Limiter : ContentView
         Border b = (Border)sender;
 
         if (b.ClassId == "peak")                         // peak用
-            LMview.ValueDEC(Limiter_CMD.Ratio, LimiterType.P);
+            LMview.ValueDEC(Limiter_CMD.Ratio, LimiterType.PEAK);
         else if (b.ClassId == "rms")                     // rms用
-            LMview.ValueDEC(Limiter_CMD.Ratio, LimiterType.V);
+            LMview.ValueDEC(Limiter_CMD.Ratio, LimiterType.RMS);
     }
 
     // さらに右に値を増やす
@@ -215,9 +215,9 @@ public partial class Limiter : ContentView
         Border b = (Border)sender;
 
         if (b.ClassId == "peak")                         // peak用
-            LMview.ValueINC(Limiter_CMD.Attack, LimiterType.P);
+            LMview.ValueINC(Limiter_CMD.Attack, LimiterType.PEAK);
         else if (b.ClassId == "rms")                     // rms用
-            LMview.ValueINC(Limiter_CMD.Attack, LimiterType.V);
+            LMview.ValueINC(Limiter_CMD.Attack, LimiterType.RMS);
     }
     // さらに左に値を減らす
     private void tapAttackDEC_Tapped(object sender, TappedEventArgs e)
@@ -225,9 +225,9 @@ public partial class Limiter : ContentView
         Border b = (Border)sender;
 
         if (b.ClassId == "peak")                         // peak用
-            LMview.ValueDEC(Limiter_CMD.Attack, LimiterType.P);
+            LMview.ValueDEC(Limiter_CMD.Attack, LimiterType.PEAK);
         else if (b.ClassId == "rms")                     // rms用
-            LMview.ValueDEC(Limiter_CMD.Attack, LimiterType.V);
+            LMview.ValueDEC(Limiter_CMD.Attack, LimiterType.RMS);
     }
 
     // さらに右に値を増やす
@@ -236,9 +236,9 @@ public partial class Limiter : ContentView
         Border b = (Border)sender;
 
         if (b.ClassId == "peak")                         // peak用
-            LMview.ValueINC(Limiter_CMD.Hold, LimiterType.P);
+            LMview.ValueINC(Limiter_CMD.Hold, LimiterType.PEAK);
         else if (b.ClassId == "rms")                     // rms用
-            LMview.ValueINC(Limiter_CMD.Hold, LimiterType.V);
+            LMview.ValueINC(Limiter_CMD.Hold, LimiterType.RMS);
     }
     // さらに左に値を減らす
     private void tapHoldDEC_Tapped(object sender, TappedEventArgs e)
@@ -246,9 +246,9 @@ public partial class Limiter : ContentView
         Border b = (Border)sender;
 
         if (b.ClassId == "peak")                         // peak用
-            LMview.ValueDEC(Limiter_CMD.Hold, LimiterType.P);
+            LMview.ValueDEC(Limiter_CMD.Hold, LimiterType.PEAK);
         else if (b.ClassId == "rms")                     // rms用
-            LMview.ValueDEC(Limiter_CMD.Hold, LimiterType.V);
+            LMview.ValueDEC(Limiter_CMD.Hold, LimiterType.RMS);
     }
 
     // さらに右に値を増やす
@@ -257,9 +257,9 @@ public partial class Limiter : ContentView
         Border b = (Border)sender;
 
         if (b.ClassId == "peak")                         // peak用
-            LMview.ValueINC(Limiter_CMD.Release, LimiterType.P);
+            LMview.ValueINC(Limiter_CMD.Release, LimiterType.PEAK);
         else if (b.ClassId == "rms")                     // rms用
-            LMview.ValueINC(Limiter_CMD.Release, LimiterType.V);
+            LMview.ValueINC(Limiter_CMD.Release, LimiterType.RMS);
     }
     // さらに左に値を減らす
     private void tapReleaseDEC_Tapped(object sender, TappedEventArgs e)
@@ -267,9 +267,9 @@ public partial class Limiter : ContentView
         Border b = (Border)sender;
 
         if (b.ClassId == "peak")                         // peak用
-            LMview.ValueDEC(Limiter_CMD.Release, LimiterType.P);
+            LMview.ValueDEC(Limiter_CMD.Release, LimiterType.PEAK);
         else if (b.ClassId == "rms")                     // rms用
-            LMview.ValueDEC(Limiter_CMD.Release, LimiterType.V);
+            LMview.ValueDEC(Limiter_CMD.Release, LimiterType.RMS);
     }
 
     // さらに右に値を増やす
@@ -278,9 +278,9 @@ public partial class Limiter : ContentView
         Border b = (Border)sender;
 
         if (b.ClassId == "peak")                         // peak用
-            LMview.ValueINC(Limiter_CMD.Knee, LimiterType.P);
+            LMview.ValueINC(Limiter_CMD.Knee, LimiterType.PEAK);
         else if (b.ClassId == "rms")                     // rms用
-            LMview.ValueINC(Limiter_CMD.Knee, LimiterType.V);
+            LMview.ValueINC(Limiter_CMD.Knee, LimiterType.RMS);
     }
     // さらに左に値を減らす
     private void tapKneeDEC_Tapped(object sender, TappedEventArgs e)
@@ -288,9 +288,9 @@ public partial class Limiter : ContentView
         Border b = (Border)sender;
 
         if (b.ClassId == "peak")                         // peak用
-            LMview.ValueDEC(Limiter_CMD.Knee, LimiterType.P);
+            LMview.ValueDEC(Limiter_CMD.Knee, LimiterType.PEAK);
         else if (b.ClassId == "rms")                     // rms用
-            LMview.ValueDEC(Limiter_CMD.Knee, LimiterType.V);
+            LMview.ValueDEC(Limiter_CMD.Knee, LimiterType.RMS);
     }
 
     // 制限種別変更
@@ -301,9 +301,9 @@ public partial class Limiter : ContentView
         Picker pick = (Picker)sender;
 
         if (pick.ClassId == "peak")                      // peak用
-            LMview.LimitTypeChange(pick.SelectedIndex, LimiterType.P);
+            LMview.LimitTypeChange(pick.SelectedIndex, LimiterType.PEAK);
         else if (pick.ClassId == "rms")                  // rms用
-            LMview.LimitTypeChange(pick.SelectedIndex, LimiterType.V);
+            LMview.LimitTypeChange(pick.SelectedIndex, LimiterType.RMS);
     }
 
     // 制限のON/OFF切り替え
@@ -312,7 +312,7 @@ public partial class Limiter : ContentView
         LMview.LimitBypass();
     }
 
-    // ホールド時間のRadBoxが変更されたとき
+    // ホールド時間のRadioButtonが変更されたとき
     private void rdoHold_CheckedChanged(object sender, CheckedChangedEventArgs e)
     {
         if (RESupdate || !e.Value) return;
@@ -320,14 +320,14 @@ public partial class Limiter : ContentView
         RadioButton rdo = (RadioButton)sender;
 
         if (rdo.ClassId == "soft")                      // soft用
-            LMview.AmpLimitChange(Limiter_CMD.Hold, LimiterType.P, 0);
+            LMview.AmpLimitChange(Limiter_CMD.Hold, LimiterType.PEAK, 0);
         else if (rdo.ClassId == "normal")                  // normal用
-            LMview.AmpLimitChange(Limiter_CMD.Hold, LimiterType.P, 1);
+            LMview.AmpLimitChange(Limiter_CMD.Hold, LimiterType.PEAK, 1);
         else if (rdo.ClassId == "fast")                  // fast用
-            LMview.AmpLimitChange(Limiter_CMD.Hold, LimiterType.P, 2);
+            LMview.AmpLimitChange(Limiter_CMD.Hold, LimiterType.PEAK, 2);
     }
 
-    // リリース時間のRadBoxが変更されたとき
+    // リリース時間のRadioButtonが変更されたとき
     private void rdoRelease_CheckedChanged(object sender, CheckedChangedEventArgs e)
     {
         if (RESupdate || !e.Value) return;
@@ -335,11 +335,11 @@ public partial class Limiter : ContentView
         RadioButton rdo = (RadioButton)sender;
 
         if (rdo.ClassId == "soft")                      // soft用
-            LMview.AmpLimitChange(Limiter_CMD.Release, LimiterType.P, 0);
+            LMview.AmpLimitChange(Limiter_CMD.Release, LimiterType.PEAK, 0);
         else if (rdo.ClassId == "normal")                  // normal用
-            LMview.AmpLimitChange(Limiter_CMD.Release, LimiterType.P, 1);
+            LMview.AmpLimitChange(Limiter_CMD.Release, LimiterType.PEAK, 1);
         else if (rdo.ClassId == "fast")                  // fast用
-            LMview.AmpLimitChange(Limiter_CMD.Release, LimiterType.P, 2);
+            LMview.AmpLimitChange(Limiter_CMD.Release, LimiterType.PEAK, 2);
     }
 
 }

@@ -139,6 +139,5 @@ public class ConnectionTests
             && EQ_CMD.q == EQ_CMD.LPeq && EQ_CMD.LPeq == EQ_CMD.LOAD_QFUNC_ALL_BAND
             && EQ_CMD.type == EQ_CMD.EQtype && EQ_CMD.EQtype == EQ_CMD.LOAD_FTYPE_ALL_BAND
             && EQ_CMD.getEQdata == EQ_CMD.NONE && EQ_CMD.NONE == EQ_CMD.LOAD_ALL_BAND);
-        Assert.True(LimiterType.P == LimiterType.PEAK && LimiterType.V == LimiterType.RMS && LimiterType.P != LimiterType.V);
     }
 }

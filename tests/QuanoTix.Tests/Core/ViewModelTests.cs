@@ -195,7 +195,7 @@ public class ViewModelTests
         var lim = new Limiter_DATA(In0);
         lim.peakThresh = 100;
         Assert.Equal(24, ch[0].LimitPeak.Thresh);
-        lim.INC(LimiterType.P, Limiter_CMD.Thresh);
+        lim.INC(LimiterType.PEAK, Limiter_CMD.Thresh);
         Assert.Equal("24 dB", lim.peakThresh_str);
         lim.LimiterBypass = kBYPASS.Effect;
         Assert.Equal(kBYPASS.On, lim.LimiterBypass);
