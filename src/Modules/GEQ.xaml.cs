@@ -341,8 +341,7 @@ namespace QuanoTix.Modules
             if (pos != null)
             {
                 currPoint = (Point)pos;
-                var result = EQdraw.OnMouseMove(currPoint, true);
-                if(result) UpdateFFT();
+                if (EQdraw.OnMouseMove(currPoint, true)) UpdateFFT();
             }
         }
 
@@ -355,8 +354,7 @@ namespace QuanoTix.Modules
             if (pos != null)
             {
                 currPoint = (Point)pos;
-                var result = EQdraw.OnMouseDown(currPoint, true);
-                if(result) UpdateFFT();
+                if (EQdraw.OnMouseDown(currPoint, true)) UpdateFFT();
             }
         }
 
@@ -383,8 +381,7 @@ namespace QuanoTix.Modules
             {
                 currPoint = (Point)pos;
                 
-                var result = EQdraw.OnMouseDown(currPoint, false);
-                if(result) UpdateFFT();
+                if (EQdraw.OnMouseDown(currPoint, false)) UpdateFFT();
             }
         }
 
@@ -504,9 +501,9 @@ namespace QuanoTix.Modules
 
             if (RESupdate) return;
 
-            var abc = (Slider)sender;
+            var slider = (Slider)sender;
             int ID = -1;
-            if (int.TryParse(abc.ClassId, out ID) == false)
+            if (int.TryParse(slider.ClassId, out ID) == false)
                 return;
 
             if (ID < 0) return;
@@ -518,7 +515,7 @@ namespace QuanoTix.Modules
 
             await Task.Run(() =>
             {
-                BandView.UpdateData(ID, kStruct.EQ_CMD.gain, updateSlider: true);
+                BandView.UpdateData(ID, kStruct.EQ_CMD.gain, fromSlider: true);
             });
             DrawEQ(ID);
         }
@@ -530,9 +527,9 @@ namespace QuanoTix.Modules
 
             if (RESupdate) return;
 
-            var abc = (Slider)sender;
+            var slider = (Slider)sender;
             int ID = -1;
-            if (int.TryParse(abc.ClassId, out ID) == false)
+            if (int.TryParse(slider.ClassId, out ID) == false)
                 return;
 
             if (ID < 0) return;
@@ -544,7 +541,7 @@ namespace QuanoTix.Modules
             
             await Task.Run(() =>
             {
-                BandView.UpdateData(ID, kStruct.EQ_CMD.freq, updateSlider: true);
+                BandView.UpdateData(ID, kStruct.EQ_CMD.freq, fromSlider: true);
             });
             DrawEQ(ID);
         }
@@ -556,9 +553,9 @@ namespace QuanoTix.Modules
 
             if (RESupdate) return;
 
-            var abc = (Slider)sender;
+            var slider = (Slider)sender;
             int ID = -1;
-            if (int.TryParse(abc.ClassId, out ID) == false)
+            if (int.TryParse(slider.ClassId, out ID) == false)
                 return;
 
             if (ID < 0) return;
@@ -570,7 +567,7 @@ namespace QuanoTix.Modules
             
             await Task.Run(() =>
             {
-                BandView.UpdateData(ID, kStruct.EQ_CMD.q, updateSlider: true);
+                BandView.UpdateData(ID, kStruct.EQ_CMD.q, fromSlider: true);
             });
             DrawEQ(ID);
         }

@@ -300,7 +300,7 @@ public partial class PEQ : ContentView
                 BandView.UpdateData(pkindex,kStruct.EQ_CMD.LPeq);
             });
         }
-        else if (freqindex!=- 101 && qindex == -100)
+        else if (freqindex != -101 && qindex == -100)
         {
             if(pkindex < BandNum)
             {
@@ -499,11 +499,8 @@ public partial class PEQ : ContentView
             return;
         }
         Slider slidr = (Slider)sender;
-        int ID = -1;
-        int tmp = 0;
-        if (!int.TryParse(slidr.ClassId, out tmp))
+        if (!int.TryParse(slidr.ClassId, out int ID))
             return;
-        ID = tmp;
         if(ID<0 || RESupdate==true)
         {
             return;
@@ -526,11 +523,8 @@ public partial class PEQ : ContentView
             return;
         }
         Slider slidr = (Slider)sender;
-        int ID = -1;
-        int tmp = 0;
-        if (!int.TryParse(slidr.ClassId, out tmp))
+        if (!int.TryParse(slidr.ClassId, out int ID))
             return;
-        ID = tmp;
         if (ID < 0 || RESupdate == true)
         {
             return;
@@ -553,10 +547,8 @@ public partial class PEQ : ContentView
             return;
         }
         Slider slidr = (Slider)sender;
-        int ID = -1;
-        if (!int.TryParse(slidr.ClassId, out int tmp))
+        if (!int.TryParse(slidr.ClassId, out int ID))
             return;
-        ID = tmp;
         if (ID < 0 || RESupdate == true)
         {
             return;
@@ -565,7 +557,7 @@ public partial class PEQ : ContentView
         {
             return;
         }
-        BandView.EQsection[ID].q_idx = (int)(ushort)e.NewValue;
+        BandView.EQsection[ID].q_idx = (ushort)e.NewValue;
         await Task.Run(() =>
         {
             BandView.UpdateData(ID, kStruct.EQ_CMD.LPeq,true);

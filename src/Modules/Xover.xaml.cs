@@ -14,7 +14,7 @@ public partial class Xover : ContentView
     private EQdrawer EQdraw;
     public const int HPFband = 31, LPFband = 32;
     tag_module_header moddata = new tag_module_header(0);
-    private XOVERview XoverData;
+    private XOVERview XoverView;
     int tmpPK = 0;
     int BandNum = 0;
     bool RESupdate = false;
@@ -73,7 +73,7 @@ public partial class Xover : ContentView
     {
         moddata = hdr;
         RESupdate = true;
-        XoverData = new XOVERview(moddata);
+        XoverView = new XOVERview(moddata);
         grdGraph.Children.Clear();
 
         EQdraw = new EQdrawer();
@@ -86,7 +86,7 @@ public partial class Xover : ContentView
 
         fftGen = new EQfftGenerator(0);
 
-        BindingContext = XoverData;
+        BindingContext = XoverView;
         DrawFFT();
         RESupdate=false;
         isCreated = true;
@@ -94,7 +94,7 @@ public partial class Xover : ContentView
     void DrawGraph()
     {
 
-        grvBackground.Drawable = EQdraw.DBackGround; ;
+        grvBackground.Drawable = EQdraw.DBackGround;
         grdGraph.Children.Add(grvBackground);
 
         grvWaveBand = new GraphicsView[BandNum + 2];
@@ -152,11 +152,11 @@ public partial class Xover : ContentView
     }
     public void UpdateLink()
     {
-        if (XoverData == null)
+        if (XoverView == null)
         {
             return;
         }
-        XoverData.xoverData.UpdateLink();
+        XoverView.xoverData.UpdateLink();
     }
 
     void UpdateFFT()
@@ -250,7 +250,6 @@ public partial class Xover : ContentView
         if (e.StatusType == GestureStatus.Running)
         {
             int sens = 1;
-            int LastX = EQdraw.activeSelectBlockIndex;
             isPanning = true;
             if(isPanning)
             {
@@ -299,7 +298,6 @@ public partial class Xover : ContentView
             {
                 return;
             }
-            double sc =  e.Scale;
             await Task.Run(()=>
             {
             });
@@ -307,12 +305,12 @@ public partial class Xover : ContentView
     }
     public void UpdateData()
     {
-        if (XoverData == null)
+        if (XoverView == null)
         {
             return;
         }
-        XoverData.UpdateData(EQ_CMD.SET_HPFREQ);
-        XoverData.UpdateData(EQ_CMD.SET_LPFREQ);
+        XoverView.UpdateData(EQ_CMD.SET_HPFREQ);
+        XoverView.UpdateData(EQ_CMD.SET_LPFREQ);
         DrawFFT();
     }
 
@@ -332,23 +330,23 @@ public partial class Xover : ContentView
         {
             if(pkindex== HPFband)
             {
-                if (XoverData.HPF_Freq != (ushort)freqindex)
+                if (XoverView.HPF_Freq != (ushort)freqindex)
                 {
                     RESupdate = true;
-                    XoverData.HPF_Freq = (ushort)freqindex;
+                    XoverView.HPF_Freq = (ushort)freqindex;
                     DrawFFT();
-                    XoverData.UpdateData(EQ_CMD.SET_HPFREQ);
+                    XoverView.UpdateData(EQ_CMD.SET_HPFREQ);
                     RESupdate = false;
                 }
             }
             else if(pkindex == LPFband)
             {
-                if (XoverData.LPF_Freq != (ushort)freqindex)
+                if (XoverView.LPF_Freq != (ushort)freqindex)
                 {
                     RESupdate = true;
-                    XoverData.LPF_Freq = (ushort)freqindex;
+                    XoverView.LPF_Freq = (ushort)freqindex;
                     DrawFFT();
-                    XoverData.UpdateData(EQ_CMD.SET_LPFREQ);
+                    XoverView.UpdateData(EQ_CMD.SET_LPFREQ);
                     RESupdate = false;
                 }
             }
@@ -359,8 +357,8 @@ public partial class Xover : ContentView
 
     void DrawFFT()
     {
-        fftGen.setEQParam(XoverData.xoverData.HPFband.param, HPFband, EQdraw);
-        fftGen.setEQParam(XoverData.xoverData.LPFband.param, LPFband, EQdraw);
+        fftGen.setEQParam(XoverView.xoverData.HPFband.param, HPFband, EQdraw);
+        fftGen.setEQParam(XoverView.xoverData.LPFband.param, LPFband, EQdraw);
         fftGen.setFFTAdapter(EQdraw);
         grvWaveBand[BandNum].Invalidate();
         grvWaveBand[BandNum+1].Invalidate();
@@ -375,7 +373,7 @@ public partial class Xover : ContentView
         {
             return;
         }
-        XoverData.Set_Bypass(EQ_CMD.SET_HPBYPASS);
+        XoverView.Set_Bypass(EQ_CMD.SET_HPBYPASS);
         DrawFFT();
     }
     void LPFon_Tapped(object sender, TappedEventArgs e)
@@ -384,7 +382,7 @@ public partial class Xover : ContentView
         {
             return;
         }
-        XoverData.Set_Bypass(EQ_CMD.SET_LPBYPASS);
+        XoverView.Set_Bypass(EQ_CMD.SET_LPBYPASS);
         DrawFFT();
     }
     void Slider_ValueChanged(object sender, ValueChangedEventArgs e)
@@ -413,26 +411,26 @@ public partial class Xover : ContentView
     }
     void HPF_INC_Tapped(object sender, TappedEventArgs e)
     {
-        XoverData.xoverData.INC(EQ_CMD.SET_HPFREQ);
-        XoverData.UpdateData(EQ_CMD.SET_HPFREQ);
+        XoverView.xoverData.INC(EQ_CMD.SET_HPFREQ);
+        XoverView.UpdateData(EQ_CMD.SET_HPFREQ);
         DrawFFT();
     }
     void HPF_DEC_Tapped(object sender, TappedEventArgs e)
     {
-        XoverData.xoverData.DEC(EQ_CMD.SET_HPFREQ);
-        XoverData.UpdateData(EQ_CMD.SET_HPFREQ);
+        XoverView.xoverData.DEC(EQ_CMD.SET_HPFREQ);
+        XoverView.UpdateData(EQ_CMD.SET_HPFREQ);
         DrawFFT();
     }
     void LPF_INC_Tapped(object sender, TappedEventArgs e)
     {
-        XoverData.xoverData.INC(EQ_CMD.SET_LPFREQ);
-        XoverData.UpdateData(EQ_CMD.SET_LPFREQ);
+        XoverView.xoverData.INC(EQ_CMD.SET_LPFREQ);
+        XoverView.UpdateData(EQ_CMD.SET_LPFREQ);
         DrawFFT();
     }
     void LPF_DEC_Tapped(object sender, TappedEventArgs e)
     {
-        XoverData.xoverData.DEC(EQ_CMD.SET_LPFREQ);
-        XoverData.UpdateData(EQ_CMD.SET_LPFREQ);
+        XoverView.xoverData.DEC(EQ_CMD.SET_LPFREQ);
+        XoverView.UpdateData(EQ_CMD.SET_LPFREQ);
         DrawFFT();
     }
 }

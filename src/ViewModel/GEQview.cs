@@ -129,7 +129,7 @@ namespace QuanoTix.ViewModel
             }
         }
 
-        public void UpdateData(int band, DSPcore.lib.kStruct.EQ_CMD typ, bool updateSlider)
+        public void UpdateData(int band, DSPcore.lib.kStruct.EQ_CMD typ, bool fromSlider)
         {
             if (typ == DSPcore.lib.kStruct.EQ_CMD.LOAD_ALL_BAND)
             {
