@@ -41,7 +41,7 @@ namespace QuanoTix.Knob
 				propertyName: "KnobID",
 				returnType: typeof(int),
 				declaringType: typeof(KnobSlider),
-				defaultValue: (int)0,
+				defaultValue: 0,
 				defaultBindingMode: BindingMode.OneWay,
 				propertyChanged: (bindable, oldVal, newVal) =>
 				{
@@ -61,7 +61,7 @@ namespace QuanoTix.Knob
 			{
 				if (RenderValue == value && Value == value) { return; }
 				SetValue(ValueProperty, value);
-				Invalidate(); return;
+				Invalidate();
 			}
 		}
 		public float MaxValue
@@ -70,13 +70,13 @@ namespace QuanoTix.Knob
 			set
 			{
 				SetValue(MaxValueProperty, value);
-				Invalidate(); return;
+				Invalidate();
 			}
 		}
 		public int KnobID
 		{
 			get { return (int)GetValue(KnobIDProperty); }
-			set { SetValue(KnobIDProperty, value); return; }
+			set { SetValue(KnobIDProperty, value); }
 		}
 
 
@@ -102,8 +102,8 @@ namespace QuanoTix.Knob
 			PanGesture.PanUpdated += PanGesture_PanUpdated;
 			this.GestureRecognizers.Add(PanGesture);
 			this.StartInteraction +=KnobSlider_StartInteraction;
-			this.EndInteraction += KnobSlider_EndInteraction; ;
-			this.DragInteraction+= KnobSlider_DragInteraction; ;
+			this.EndInteraction += KnobSlider_EndInteraction;
+			this.DragInteraction+= KnobSlider_DragInteraction;
 			TapGesture.Tapped += TapGesture_Tapped;
 			this.GestureRecognizers.Add(TapGesture);
 		}

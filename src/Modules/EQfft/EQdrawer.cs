@@ -226,9 +226,8 @@ public class EQdrawer
             {
                 double tmpPX = getBlockPosX(k);
                 double tmpPY = getBlockPosY(k);
-                Point tmpP = e;
-                if ((Math.Abs(tmpPX - tmpP.X) <= EQDataProperty.CaptureRadius)
-                    && (Math.Abs(tmpPY - tmpP.Y) <= EQDataProperty.CaptureRadius))
+                if ((Math.Abs(tmpPX - e.X) <= EQDataProperty.CaptureRadius)
+                    && (Math.Abs(tmpPY - e.Y) <= EQDataProperty.CaptureRadius))
                 {
                     int tmpIndex = k >= BandNumber ? k - BandNumber : k; //取原始index
                     if (tmpIndex < 0 || tmpIndex >= BandNumber)
@@ -254,9 +253,8 @@ public class EQdrawer
                 {
                     double tmpPX = getBlockPosX(k);
                     double tmpPY = getBlockPosY(k);
-                    Point tmpP = e;
-                    if ((Math.Abs(tmpPX - tmpP.X) <= EQDataProperty.CaptureRadius)
-                        && (Math.Abs(tmpPY - tmpP.Y) <= EQDataProperty.CaptureRadius))
+                    if ((Math.Abs(tmpPX - e.X) <= EQDataProperty.CaptureRadius)
+                        && (Math.Abs(tmpPY - e.Y) <= EQDataProperty.CaptureRadius))
                     {
                         {
                             if (k != EQDataProperty.HPFband && k != EQDataProperty.LPFband)
@@ -283,15 +281,9 @@ public class EQdrawer
             return false;
         }
 
-        Point tmpgp = e;
-        e = tmpgp;
-
-        double tmpmx = e.X;
-        double tmpmy = e.Y;
-
         if ((PKMouseIndex >= 0))
         {
-            double tmpX = fftScreenPosXToFreq(tmpmx);
+            double tmpX = fftScreenPosXToFreq(e.X);
             double tmpB = 0;
             if (EQDataProperty.isSupportMutiLine && activeLine == FFT_LINE.FFTII)
             {
@@ -301,7 +293,7 @@ public class EQdrawer
             {
                 tmpB = EQDataProperty.masterGainI;
             }
-            double tmpY = fftScreenY_ToLogValueY(tmpmy) - tmpB;
+            double tmpY = fftScreenY_ToLogValueY(e.Y) - tmpB;
             int tmpindexfreq = searchArray(EQconstaint.FreqTable, EQconstaint.FreqTableLength, tmpX);
             int tmpindexGain = searchArray(EQconstaint.EqGain, EQconstaint.GainTableLength, tmpY);
 
@@ -332,7 +324,6 @@ public class EQdrawer
                 _PKMouSelectQindex += EQDataProperty.MaxBand;
             }
             double _px = getBlockPosX(_PKMouSelectQindex);
-            double _py = getBlockPosY(_PKMouSelectQindex);
             double _cposX = 0;
             if (EQDataProperty.QMoveOrignal == 100 || EQDataProperty.QMoveOrignal == 101)
             {

@@ -32,10 +32,9 @@ public class EQdrawerProperty
         {
             if (_activeSelectBlockIndex != value)
             {
-                int tmpnewValue = value;
                 int tmpoldValue = _activeSelectBlockIndex;
                 _activeSelectBlockIndex = value;
-                evnActiveSelectBlockIndexChange?.Invoke(tmpnewValue, tmpoldValue);
+                evnActiveSelectBlockIndexChange?.Invoke(value, tmpoldValue);
             }
         }
     }

@@ -63,7 +63,7 @@ public class EQfftGenerator
             {
                 m_EQParam[eindex] = param;
                 fftD.setBlockData(param.Freq, param.Gain, param.QValue, eindex);
-                fftD.setCureFlat(((param.ByPass == 1) ? true : false), eindex);
+                fftD.setCureFlat(param.ByPass == 1, eindex);
             }
             // HPF Type Filter
             else
@@ -71,7 +71,7 @@ public class EQfftGenerator
                 var tmp = new EQbandParam(param, true);
                 m_EQParam[eindex] = tmp;
                 fftD.setBlockData(tmp.Freq, tmp.Gain, tmp.QValue, eindex);
-                fftD.setCureFlat(((tmp.ByPass == 1) ? true : false), eindex);
+                fftD.setCureFlat(tmp.ByPass == 1, eindex);
             }
         }
     }

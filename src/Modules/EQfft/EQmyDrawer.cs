@@ -29,7 +29,7 @@ public class EQblockQ : EQdrawer, IDrawable
             return;
         }
         // single Line index
-        int getidx = EQdrawer.EQDataProperty.chindex == 0 ? eindex : eindex + 33;
+        int getidx = EQdrawer.EQDataProperty.chindex == 0 ? eindex : eindex + EQdrawer.EQDataProperty.MaxBand;
         // Remove usless
         if (EQdrawer.EQDataProperty.curveFlats[getidx] == true)
         {
@@ -43,23 +43,23 @@ public class EQblockQ : EQdrawer, IDrawable
         double mShift;
         double rectOft;
         //convert to double
-        double getR = EQdrawer.EQDataProperty.DefaultBlockDiameter;
+        double blockD = EQdrawer.EQDataProperty.DefaultBlockDiameter;
 
-        if (eindex < 31)    // filter order => (0~30) = 31.  (Exclude HLPF)
+        if (eindex < EQdrawer.EQDataProperty.HPFband)    // filter order => (0~30) = 31.  (Exclude HLPF)
         {
             // Q band => long short
             // when qvalue changed, qlist.. => shift
             mShift = EQdrawer.EQDataProperty.QShiftRatio * EQdrawer.EQDataProperty.qIndexTemp[getidx];
 
-            Rect rectBef = new Rect(tmpx - 1.5 * getR - EQdrawer.EQDataProperty.Qdistance - mShift,
-                tmpy - getR / 2.0, getR, getR);
+            Rect rectBef = new Rect(tmpx - 1.5 * blockD - EQdrawer.EQDataProperty.Qdistance - mShift,
+                tmpy - blockD / 2.0, blockD, blockD);
             
-            Rect rectAft = new Rect(tmpx + getR / 2.0 + EQdrawer.EQDataProperty.Qdistance + mShift,
-                tmpy - getR / 2.0, getR, getR);
+            Rect rectAft = new Rect(tmpx + blockD / 2.0 + EQdrawer.EQDataProperty.Qdistance + mShift,
+                tmpy - blockD / 2.0, blockD, blockD);
 
-            rectOft = getR / 2.0;
-            mLine = (tmpx - getR / 2.0) - EQdrawer.EQDataProperty.Qdistance - rectOft - mShift;
-            mSpace = (tmpx + getR / 2.0 + EQdrawer.EQDataProperty.Qdistance + rectOft + mShift);
+            rectOft = blockD / 2.0;
+            mLine = (tmpx - blockD / 2.0) - EQdrawer.EQDataProperty.Qdistance - rectOft - mShift;
+            mSpace = (tmpx + blockD / 2.0 + EQdrawer.EQDataProperty.Qdistance + rectOft + mShift);
 
             // plot range limit
             if (tmpy <= EQdrawer.EQDataProperty.frmHY)
@@ -133,8 +133,8 @@ public class EQmainBlock : EQdrawer, IDrawable
         if (eindex == EQdrawer.EQDataProperty.HPFband)
         {
             idxName = "HPF";
-            drawX = (float)(tmpx - 10.0f);
-            drawY = (float)(tmpy - 30);
+            drawX = tmpx - 10.0f;
+            drawY = tmpy - 30;
             // range control
             if (tmpy <= EQdrawer.EQDataProperty.frmHY)
             {
@@ -149,8 +149,8 @@ public class EQmainBlock : EQdrawer, IDrawable
         else if (eindex == EQdrawer.EQDataProperty.LPFband)
         {
             idxName = "LPF";
-            drawX = (float)(tmpx - 10.0f);
-            drawY = (float)(tmpy - 30);
+            drawX = tmpx - 10.0f;
+            drawY = tmpy - 30;
             if (tmpy <= EQdrawer.EQDataProperty.frmHY)
             {
                 canvas.StrokeColor = bckColor;
@@ -168,7 +168,7 @@ public class EQmainBlock : EQdrawer, IDrawable
                 ofsx = 7.0;
             }
             drawX = (float)(tmpx - ofsx);
-            drawY = (float)(tmpy - 7.0f);
+            drawY = tmpy - 7.0f;
             if (tmpy <= EQdrawer.EQDataProperty.frmHY)
             {
                 if (EQdrawer.EQDataProperty.activeSelectBlockIndex == eindex)

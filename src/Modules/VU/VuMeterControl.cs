@@ -11,7 +11,7 @@ public class VUbar : BindableObject, IDrawable
         declaringType: typeof(VUbar),
         defaultValue: null,
         defaultBindingMode: BindingMode.OneWay,
-        propertyChanged: (binable, oldValue, newValue) => ((VUbar)binable).VUlevel = (int)newValue);
+        propertyChanged: (bindable, oldValue, newValue) => ((VUbar)bindable).VUlevel = (int)newValue);
 
     public VUbar()
     { }
