@@ -23,7 +23,7 @@ namespace QuanoTix
 
             _ = ConfigService.GetDouble(ConfigKey.LogInTimer);
 
-            kStruct.MauiOnlineRDY = (NetworkAccessType)(byte)Connectivity.Current.NetworkAccess;
+            kStruct.MauiOnlineRDY = (NetworkAccessType)Connectivity.Current.NetworkAccess;
 
             _coreStartupTask = Task.Run(() =>
             {

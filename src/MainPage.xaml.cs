@@ -41,7 +41,7 @@ namespace QuanoTix
 
         void CheckOnlineState()
         {
-            kStruct.MauiOnlineRDY = (NetworkAccessType)(byte)Connectivity.Current.NetworkAccess;
+            kStruct.MauiOnlineRDY = (NetworkAccessType)Connectivity.Current.NetworkAccess;
             if (kStruct.MauiOnlineRDY == NetworkAccessType.Internet)
             {
                 kStruct.NetworkRDY = true;
@@ -104,8 +104,7 @@ namespace QuanoTix
                 }
                 IsActive = true;
 
-                bool restored = await DSPView.UpdateDeviceBlock();
-                if (restored) return;
+                if (await DSPView.UpdateDeviceBlock()) return;
 
                 // Device block not ready yet - skip status updates
                 // (but still keep blinking animation running in ResponseTick)
@@ -129,9 +128,7 @@ namespace QuanoTix
         {
             await Task.Run(() => 
             { 
-               kStruct.Frm_Responce tmpfRes = ConnDSP.frmRes;
                 ConnDSP.frmRes = kStruct.Frm_Responce.NON;
-                kStruct.Ctr_Responce tmpCtrRes = ConnDSP.CtrRES;
                 ConnDSP.CtrRES = kStruct.Ctr_Responce.NON;
 
             });

@@ -162,8 +162,8 @@ public partial class DevicePage : ContentPage
         else if (chindex < DeviceBlockV.inputNum + DeviceBlockV.PortInputNum)
         {
             // 擴充端口輸入
-            int folatIndex = chindex - DeviceBlockV.inputNum;
-            SelectChannel(folatIndex, IOside.PORT_IN);
+            int portIndex = chindex - DeviceBlockV.inputNum;
+            SelectChannel(portIndex, IOside.PORT_IN);
         }
     }
 
@@ -291,11 +291,11 @@ public partial class DevicePage : ContentPage
     /// <param name="mod">要顯示的模組類型。</param>
     private void SelectModule(kStruct.MODULE_TYPE mod)
     {
-        var FirstMod = true;
+        var sameModule = true;
         if (currentSelectModule != mod)
         {
             currentSelectModule = mod;
-            FirstMod = false;
+            sameModule = false;
         }
 
         if (modHA == null)
@@ -316,7 +316,7 @@ public partial class DevicePage : ContentPage
                 }
                 else
                 {
-                    modPEQ.CreateEQ(DSPdata.MainModData, FirstMod);
+                    modPEQ.CreateEQ(DSPdata.MainModData, sameModule);
                     modPEQ.UpdateEQ();
                 }
                 ShowModule(kStruct.MODULE_TYPE.PEQ20);
@@ -335,7 +335,7 @@ public partial class DevicePage : ContentPage
                 }
                 else
                 {
-                    modGEQ.CreateEQ(DSPdata.MainModData, FirstMod);
+                    modGEQ.CreateEQ(DSPdata.MainModData, sameModule);
                 }
                 ShowModule(kStruct.MODULE_TYPE.GEQ31);
                 return;
@@ -352,7 +352,7 @@ public partial class DevicePage : ContentPage
                 }
                 else
                 {
-                    modDelay.CreateDelay(DSPdata.MainModData, FirstMod);
+                    modDelay.CreateDelay(DSPdata.MainModData, sameModule);
                 }
                 ShowModule(kStruct.MODULE_TYPE.DELAY);
                 return;
@@ -369,7 +369,7 @@ public partial class DevicePage : ContentPage
                 }
                 else
                 {
-                    modLimit.CreateLimit(DSPdata.MainModData, FirstMod);
+                    modLimit.CreateLimit(DSPdata.MainModData, sameModule);
                 }
                 ShowModule(kStruct.MODULE_TYPE.LIMIT);
                 return;

@@ -51,13 +51,13 @@ public partial class DeviceSetting : ContentPage
     private void pckBatteryType_SelectedIndexChanged(object sender, EventArgs e)
     {
         if (RESupdate) return;
-        ManageDSP.SET_Battery_config(DSPdata.MainModData.DeviceID, (byte)(devData.bBatteryString + 3), (byte)(devData.bBatteryType + 1));
+        ManageDSP.SET_Battery_config(DSPdata.MainModData.DeviceID, (byte)(devData.bBatteryString + Device_DATA.BatteryStringMin), (byte)(devData.bBatteryType + 1));
     }
 
     private void pckBatteryString_SelectedIndexChanged(object sender, EventArgs e)
     {
         if (RESupdate) return;
-        ManageDSP.SET_Battery_config(DSPdata.MainModData.DeviceID, (byte)(devData.bBatteryString+3), (byte)(devData.bBatteryType+1));
+        ManageDSP.SET_Battery_config(DSPdata.MainModData.DeviceID, (byte)(devData.bBatteryString + Device_DATA.BatteryStringMin), (byte)(devData.bBatteryType+1));
     }
 
     private void pckDstackModel_SelectedIndexChanged(object sender, EventArgs e)
@@ -196,10 +196,10 @@ public partial class DeviceSetting : ContentPage
         var ans = await DisplayAlert("Save Device Name", "Would you like to Save Device Name ", "Yes", "No");
         if (ans)
         {
-            DataStruct.tag_dev devdata;
-            devdata = DSPdata.arrDevice[DSPdata.MainModData.DeviceID].DeviceDetail;
-            devdata.deviceName = kStruct.trimStringtoChar(devData.DeviceName);
-            ManageDSP.SaveDeviceConfig(DSPdata.arrDevice[DSPdata.MainModData.DeviceID].devIPstring,devdata);
+            DataStruct.tag_dev devConfig;
+            devConfig = DSPdata.arrDevice[DSPdata.MainModData.DeviceID].DeviceDetail;
+            devConfig.deviceName = kStruct.trimStringtoChar(devData.DeviceName);
+            ManageDSP.SaveDeviceConfig(DSPdata.arrDevice[DSPdata.MainModData.DeviceID].devIPstring,devConfig);
             DSPdata.arrDevice[DSPdata.MainModData.DeviceID].devName = devData.DeviceName;
             DSPdata.DeviceAr[DSPdata.MainModData.DeviceID].Response.NameRes++;
             await Shell.Current.GoToAsync("..");
