@@ -146,13 +146,13 @@ public partial class Delay : ContentView
     async void tapSoundSpeed_Tapped(object sender, TappedEventArgs e)
     {
         if (Shell.Current?.CurrentPage == null) return;
-        string t1 = DSPcore.lib.ConfigService.GetDouble(DSPcore.lib.ConfigKey.SoundSpeed).ToString();
+        string soundSpeed = DSPcore.lib.ConfigService.GetDouble(DSPcore.lib.ConfigKey.SoundSpeed).ToString();
 
         var result = await Shell.Current.DisplayPromptAsync(
         "Sound Speed Set",
         "Enter length",
         "OK", "Cancel", "0", 5, Keyboard.Numeric,
-        t1);
+        soundSpeed);
 
         if (result == null)
         {
@@ -173,12 +173,12 @@ public partial class Delay : ContentView
     async void tapTemperature_Tapped(object sender, TappedEventArgs e)
     {
         if (Shell.Current?.CurrentPage == null) return;
-        string t1 = DSPcore.lib.ConfigService.GetDouble(DSPcore.lib.ConfigKey.Temperature).ToString();
+        string temperature = DSPcore.lib.ConfigService.GetDouble(DSPcore.lib.ConfigKey.Temperature).ToString();
         var result = await Shell.Current.DisplayPromptAsync(
         "Temperature Set",
         "Enter temperature",
         "OK", "Cancel", "0", 5, Keyboard.Numeric,
-        t1);
+        temperature);
 
         if (result == null)
         {

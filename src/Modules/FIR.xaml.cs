@@ -4,6 +4,7 @@ using Microsoft.Maui.Graphics;
 using QuanoTix.Modules.EQfft;
 using DSPcore.lib;
 using DSPcore.lib.ViewModels;
+using DSPcore.lib.Calculate;
 namespace QuanoTix.Modules;
 public partial class FIR : ContentView
 {
@@ -17,7 +18,7 @@ public partial class FIR : ContentView
     private GraphicsView grvPhaseLine = new GraphicsView();
     private GraphicsView grvGlobalLine = new GraphicsView();
 
-    private int sampleRate = 48000;
+    private int sampleRate = EQfftCalculate.SampleRate;
     
     public FIR()
 	{

@@ -90,7 +90,7 @@ public class DELAYview : INotifyPropertyChanged
         }
         else if (typ == DelayDataType.Delay_Meter)
         {
-            DLdata.DelayMS = (double)TConvert.ConverterDelay(DSPcore.lib.DelayType.meter, value);
+            DLdata.DelayMS = TConvert.ConverterDelay(DSPcore.lib.DelayType.meter, value);
         }
         else if (typ == DelayDataType.Delay_Slider)
         {
