@@ -199,36 +199,36 @@ namespace DSPcore.lib
             frmRes = kStruct.Frm_Responce.DEVICE;
         }
 
-        private static void Identify(DeviceData d, Response res, DeviceInfo i)
+        private static void Identify(DeviceData d, Response res, DeviceInfo info)
         {
-            bool renamed = d.devName != i.Name;
-            d.devName = i.Name;
-            d.devMAC = i.MAC;
-            d.devVersion = i.Version;
+            bool renamed = d.devName != info.Name;
+            d.devName = info.Name;
+            d.devMAC = info.MAC;
+            d.devVersion = info.Version;
             ModelData md = d.ModelData;
-            md.ModelName = i.Model;
-            md.Input_DSP = i.Inputs;
-            md.Output_DSP = i.Outputs;
-            md.PortInput = i.PortInputs;
-            md.Input_limit_peak = i.InputLimitPeak;
-            md.Input_limit_rms = i.InputLimitRms;
-            md.Output_limit_peak = i.OutputLimitPeak;
-            md.Output_limit_rms = i.OutputLimitRms;
-            md.MaxDelay = i.MaxDelay;
-            md.ShowVolt = i.ShowVolt;
-            d.DeviceDetail.deviceName = kStruct.trimStringtoChar(i.Name);
-            d.DeviceDetail.SubModel = i.SubModel;
-            d.isDstack = i.isDstack;
-            d.BatteryType = i.BatteryType;
-            d.BatteryString = i.BatteryString;
-            d.isPanelBright = i.isPanelBright;
-            d.PanelBright = i.PanelBright;
-            d.isWifi = i.isWifi;
-            d.WifiEnable = i.WifiEnable;
-            d.WifiAPpass = i.WifiAPpass;
-            d.WifiClientSSID = i.WifiClientSSID;
-            d.WifiClientPass = i.WifiClientPass;
-            d.Volt = i.Volt;
+            md.ModelName = info.Model;
+            md.Input_DSP = info.Inputs;
+            md.Output_DSP = info.Outputs;
+            md.PortInput = info.PortInputs;
+            md.Input_limit_peak = info.InputLimitPeak;
+            md.Input_limit_rms = info.InputLimitRms;
+            md.Output_limit_peak = info.OutputLimitPeak;
+            md.Output_limit_rms = info.OutputLimitRms;
+            md.MaxDelay = info.MaxDelay;
+            md.ShowVolt = info.ShowVolt;
+            d.DeviceDetail.deviceName = kStruct.trimStringtoChar(info.Name);
+            d.DeviceDetail.SubModel = info.SubModel;
+            d.isDstack = info.isDstack;
+            d.BatteryType = info.BatteryType;
+            d.BatteryString = info.BatteryString;
+            d.isPanelBright = info.isPanelBright;
+            d.PanelBright = info.PanelBright;
+            d.isWifi = info.isWifi;
+            d.WifiEnable = info.WifiEnable;
+            d.WifiAPpass = info.WifiAPpass;
+            d.WifiClientSSID = info.WifiClientSSID;
+            d.WifiClientPass = info.WifiClientPass;
+            d.Volt = info.Volt;
             d.LastSeen = kStruct.LoopCount;
             d.Online = true;
             d.dev_Mode = kStruct.DEV_MODE.OPERATION;

@@ -98,7 +98,7 @@ public class Device
                 break;
             case "levels":
                 var levels = new JsonArray();
-                for (int s = 0; s < 3; s++)
+                for (int s = 0; s < Sides.Length; s++)
                 {
                     JsonArray side = data[Sides[s]].AsArray();
                     for (int ch = 0; ch < side.Count; ch++)
@@ -128,7 +128,7 @@ public class Device
     /// <summary>Every channel, one a datagram, then the preset names.</summary>
     void SendScene(IPEndPoint to)
     {
-        for (int s = 0; s < 3; s++)
+        for (int s = 0; s < Sides.Length; s++)
         {
             JsonArray side = data[Sides[s]].AsArray();
             for (int ch = 0; ch < side.Count; ch++)

@@ -21,7 +21,7 @@ namespace DSPcore.lib.ViewModels
         public ushort Delay
         {
             get => ch.Delay;
-            set { if (isSet) { ch.Delay = (ushort)Math.Clamp((int)value, 0, MaxSteps); } }
+            set { if (isSet) { ch.Delay = (ushort)Math.Clamp(value, 0, MaxSteps); } }
         }
 
         /// <summary>Delay in ms; set sends it, rounded to 0.01 ms and kept inside the range.</summary>

@@ -15,15 +15,15 @@ namespace DSPcore.lib.ViewModels
         public static readonly string[] BatteryTypes = { "Li-ion", "LiFePO4", "Lead-acid" };
         public const int BatteryStringMin = 3, BatteryStringMax = 8;
 
-        private readonly int dev;
+        private readonly int deviceID;
         private bool loaded = true;
-        private DeviceData d => DSPdata.arrDevice[dev];
+        private DeviceData d => DSPdata.arrDevice[deviceID];
 
         public Device_DATA(tag_module_header hdr)
         {
-            dev = hdr.DeviceID;
+            deviceID = hdr.DeviceID;
             DeviceName = d.devName;
-            List<PresetName> presets = DSPdata.arrDetail[dev].Preset_name;
+            List<PresetName> presets = DSPdata.arrDetail[deviceID].Preset_name;
             PresetList = presets.Skip(1).Select((p, i) => new PickerList_cls { ID = i + 1, Name = p.Name_String.Insert(Math.Min(2, p.Name_String.Length), " ") }).ToList();
             DstackModelList = DstackModel.Names.Select((n, i) => new PickerList_cls { ID = i + 1, Name = n }).ToList();
             DstackBatteryList = BatteryTypes.Select((n, i) => new PickerList_cls { ID = i + 1, Name = n }).ToList();
@@ -60,9 +60,9 @@ namespace DSPcore.lib.ViewModels
             get => d.PanelBright;
             set
             {
-                byte bright = (byte)Math.Clamp(Math.Round(value), 0, 255);
+                byte bright = (byte)Math.Clamp(Math.Round(value), 0, byte.MaxValue);
                 if (!loaded || bright == d.PanelBright) { return; }
-                ManageDSP.SET_PanelBright(dev, bright);
+                ManageDSP.SET_PanelBright(deviceID, bright);
                 OnPropertyChanged(nameof(PanelBright));
             }
         }
@@ -75,7 +75,7 @@ namespace DSPcore.lib.ViewModels
             set
             {
                 if (!loaded || value == d.WifiEnable) { return; }
-                ManageDSP.SetWifiEnable(dev, value);
+                ManageDSP.SetWifiEnable(deviceID, value);
                 OnPropertyChanged(nameof(bWifiEnable));
                 OnPropertyChanged(nameof(bWifiDisable));
             }
